@@ -1,0 +1,14 @@
+using System;
+
+namespace alrilix.ui
+{
+    public class UIViewButton : UIView
+    {
+        public event Action OnClick;
+
+        public void Click()
+        {
+            OnClick?.Invoke();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using alrilix.core;
+using UnityEngine;
+
+namespace alrilix.economy
+{
+    [CreateAssetMenu(fileName = "Plant", menuName = "Dacha/Plant")]
+    public class PlantItem : Item
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace alrilix.ui
+{
+    public class UIHeader
+    {
+
+    }
+}

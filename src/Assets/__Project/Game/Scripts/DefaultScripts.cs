@@ -1,0 +1,48 @@
+using System.Linq;
+using UnityEngine;
+using Yarn.Unity;
+
+namespace alrilix.game
+{
+    public class YarnUtils : MonoBehaviour
+    {
+        [YarnFunction("roll_dice")]
+        public static int DiceRoll(int sides)
+        {
+            int result = UnityEngine.Random.Range(1, sides + 1);
+            Debug.Log($"Бросок d{sides}: {result}");
+            return result;
+        }
+    
+        [YarnFunction("has_item")]
+        public static bool HasItem(string heroKey, string itemKey)
+        {
+            economy.Inventory inventory = null;
+            if (inventory is null)
+                return false;
+            return inventory.slots.Any(item => item.item.Key == itemKey);
+        }
+        [YarnFunction("has_items")]
+        public static bool HasItems(string heroKey, string itemKey, int count)
+        {
+            economy.Inventory inventory = null;
+            if (inventory is null)
+                return false;
+            core.WorldCMS.Instance.GetItem(itemKey);
+            bool has = inventory.slots.Any(a => a.item.Key == itemKey);
+            if (!has) return false;
+            var e = inventory.slots.FirstOrDefault(a => a.item.Key == itemKey);
+            bool count2 = e.amount >= count;
+            if (!count2) return false;
+            return true;
+        }
+        [YarnCommand("add_item")]
+        public static void AddItem(string heroKey, string itemKey, int count)
+        {
+            core.WorldObject hero = null;
+            if (hero is null)
+                return;
+            var item = core.WorldCMS.Instance.GetItem(itemKey);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace alrilix.core
+{
+    public class InitialData
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using Mirror;
+
+namespace alrilix.networking
+{
+    public class SyncChunkDict : SyncDictionary<string, string> { }
+}
