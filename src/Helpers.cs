@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Unity.VisualScripting;
 using UnityEngine;
 
 namespace alrilix.core
@@ -40,7 +39,9 @@ namespace alrilix.core
         public static void SetPrivateField(object obj, string fieldName, object value)
         {
             Type type = obj.GetType();
-            FieldInfo field = type.GetField(fieldName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
+            FieldInfo field = null;
+            for (Type t = type; field == null && t != null; t = t.BaseType)
+                field = t.GetField(fieldName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
 
             if (field == null)
             {

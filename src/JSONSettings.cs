@@ -5,10 +5,7 @@ using Newtonsoft.Json.UnityConverters;
 using UnityEngine;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Linq;
-using alrilix.voxel;
-using alrilix.deckbuilding;
 using Mirror;
-using alrilix.dialog;
 
 namespace alrilix.core
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace alrilix.core
 {
-    [CMSCategory("View")]
+    [CMSCategoryAttribute("View")]
     public abstract class View : MonoBehaviour
     {
         [SerializeField] protected string key;

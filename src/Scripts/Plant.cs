@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace alrilix.game
 {
-    [CMSCategory("Plant")]
+    [CMSCategoryAttribute("Plant")]
     public class Plant : WorldObject
     {
         [SerializeField] private int growTime;

@@ -74,6 +74,12 @@ namespace alrilix.core
         protected void CallChunkChanged(Vector2Int chunkCoord)
             => OnChunkChanged?.Invoke(this, chunkCoord);
 
+        private void SyncedListChunkChangedHandler(SyncDictionary<string, string>.Operation op, string key, string base64)
+        {
+            heightmapPNG.ApplyChunkToTerrain(key, base64);
+            CallChunkChanged(TerrainChunk.KeyToCoord(key));
+        }
+
         public override void Init(WorldObjectData objectData)
         {
             base.Init(objectData);

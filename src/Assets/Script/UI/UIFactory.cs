@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using KinematicCharacterController.Examples;
 using alrilix.core;
-using alrilix.core.extensions;
 using alrilix.economy;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using alrilix.core;
-using alrilix.core.extensions;
 using alrilix.economy;
 using TMPro;
 using UnityEngine;

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace alrilix.core
 {
-    [CMSCategory("Blueprints")]
+    [CMSCategoryAttribute("Blueprints")]
     [CreateAssetMenu(fileName = "Blueprint", menuName = "Dacha/blueprint")]
     public class WorldObjectBlueprint : ScriptableObject
     {

@@ -75,6 +75,8 @@ namespace alrilix.economy
                         }
                 };
             }
+            foreach (var item in data.Convert())
+                slots.Add(new ItemSlot { item = item.Key, amount = item.Value });
             CurrentItemIndex = 1;
 
             slots.Callback += (op, index, oldItem, newItem) =>

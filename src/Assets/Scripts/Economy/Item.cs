@@ -6,7 +6,7 @@ using alrilix.game;
 
 namespace alrilix.economy
 {
-    [CMSCategory("Item")]
+    [CMSCategoryAttribute("Item")]
     public abstract class Item : ScriptableObject, IInventoryItem
     {
         [SerializeField] protected string key;

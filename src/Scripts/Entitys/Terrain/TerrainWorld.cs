@@ -55,6 +55,8 @@ namespace alrilix.networking
             tData.SetHeights(c.x * chunkSize.x, c.y * chunkSize.y, patch);
         }
 
+        private void OnChunkChanged(SyncChunkDict.Operation op, string key, string base64) => ApplyChunkLocal(key, base64);
+
         private static Vector2Int ParseKey(string key)
         {
             string[] p = key.Split(',');

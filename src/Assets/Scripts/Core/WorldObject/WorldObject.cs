@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace alrilix.core
 {
-    [CMSCategory("Object")] 
+    [CMSCategoryAttribute("Object")] 
     public class WorldObject : NetworkBehaviour, IWorldSerializable
     {
         [SyncVar]

@@ -6,7 +6,7 @@ using alrilix.networking;
 
 namespace alrilix.economy
 {
-    [CMSCategory("Loot")]
+    [CMSCategoryAttribute("Loot")]
     public class Loot : WorldObject
     {
         [SerializeField]

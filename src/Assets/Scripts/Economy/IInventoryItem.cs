@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace alrilix.economy
+{
+    public interface IInventoryItem
+    {
+        event Action<int> OnCountChanged;
+        Sprite GetSprite();
+    }
+}

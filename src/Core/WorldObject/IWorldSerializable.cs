@@ -1,0 +1,7 @@
+namespace alrilix.core
+{
+    public interface IWorldSerializable
+    {
+        void Init(WorldObjectData objectData);
+    }
+}

@@ -1,0 +1,7 @@
+namespace alrilix.core
+{
+    public interface ITerrainObserver
+    {
+        void Init(TerrainWorld terrainWorld);
+    }
+}
