@@ -103,6 +103,8 @@ namespace Dacha.Example
         // ---------- scene "entry" ----------
         private static void BuildEntry()
         {
+            sprites.Clear();
+            Items = MakeItems();
             var uiPrefabs = new List<GameObject> { MainMenu(), AddressInput(), QuickPanel(), QuickCell(), Cooldown(), Tip() };
 
             Make("Localization").AddComponent<alrilix.core.Localization>();
@@ -175,8 +177,7 @@ namespace Dacha.Example
         });
 
         // ---------- items ----------
-        private static Dictionary<string, Item> items;
-        public static Dictionary<string, Item> Items => items ??= MakeItems();
+        private static Dictionary<string, Item> Items;
 
         private static T Item<T>(string key, string name, float time, params (string, object)[] fields) where T : Item
         {
@@ -207,9 +208,7 @@ namespace Dacha.Example
         }
 
         // ---------- views ----------
-        private static List<GameObject> views;
-
-        private static List<GameObject> ViewPrefabs() => views ??= new List<GameObject>
+        private static List<GameObject> ViewPrefabs() => new List<GameObject>
         {
             Marker(DachaMarkerKey), Marker(PointerMarkerKey),
             Engine.Prefab("particles", root => Add<ParticlesView>(root, ("key", ParticlesKey))),
@@ -234,8 +233,6 @@ namespace Dacha.Example
         }
 
         // ---------- world objects ----------
-        private static List<GameObject> objects;
-
         private static GameObject WorldObject<T>(string name, string key, System.Action<GameObject> build = null, int layer = 0)
             where T : WorldObject => Engine.Prefab(name, root =>
         {
@@ -252,7 +249,7 @@ namespace Dacha.Example
             return box;
         }
 
-        private static List<GameObject> ObjectPrefabs() => objects ??= new List<GameObject>
+        private static List<GameObject> ObjectPrefabs() => new List<GameObject>
         {
             TerrainPrefab(), SunPrefab(), PlayerPrefab(), TraderPrefab(), DachaPrefab(), PlantPrefab(),
             Loot("loot-shovel", "shovel"), Loot("loot-rake", "rake"), Loot("loot-sickle", "sickle"),
