@@ -47,7 +47,8 @@ namespace Dacha.Example
                 case "quit":
                     return false;
                 case "click":
-                    var button = Find(arg)?.GetComponent<Button>();
+                    var button = Find(arg)?.GetComponent<Button>() ?? Live().Select(go => go.GetComponent<Button>())
+                        .FirstOrDefault(b => b != null && Shown(b) && Caption(b) == arg);
                     if (button == null) Console.WriteLine($"no button '{arg}'");
                     else if (!button.interactable) Console.WriteLine($"button '{arg}' is disabled");
                     else button.Click();
@@ -111,12 +112,12 @@ namespace Dacha.Example
         {
             var lines = new List<string>();
             var buttons = Live().Select(go => go.GetComponent<Button>()).Where(b => b != null && Shown(b) && b.enabled)
-                .Select(b => b.interactable ? b.name : b.name + "(disabled)").ToList();
+                .Select(b => (b.interactable ? b.name : b.name + "(disabled)") + (Caption(b) is string c ? $"[{c}]" : "")).ToList();
             if (buttons.Count > 0) lines.Add("buttons: " + string.Join(" ", buttons));
             foreach (var field in Live().Select(go => go.GetComponent<TMP_InputField>()).Where(f => f != null && Shown(f)))
                 lines.Add($"field {field.name}: {field.text}");
             foreach (var text in Live().Select(go => go.GetComponent<TMP_Text>()).Where(t => t != null && Shown(t) && t.enabled && !string.IsNullOrEmpty(t.text)))
-                if (text.GetComponentInParent<Button>() == null && text.GetComponentInParent<UIViewQuickCell>() == null && text.GetComponentInParent<UIViewTip>() == null)
+                if (!(text.transform.parent?.GetComponent<Button>() is Button b && b.transform.GetChild(0) == text.transform) && text.GetComponentInParent<UIViewQuickCell>() == null && text.GetComponentInParent<UIViewTip>() == null)
                     lines.Add($"text {text.name}: {text.text}");
 
             var cells = Live().Select(go => go.GetComponent<UIViewQuickCell>()).Where(c => c != null).ToList();
@@ -138,6 +139,9 @@ namespace Dacha.Example
                 lines.Add("gui: " + label);
             return string.Join(Environment.NewLine, lines) + Environment.NewLine;
         }
+
+        private static string Caption(Button button) =>
+            button.transform.childCount > 0 ? button.transform.GetChild(0).GetComponent<TMP_Text>()?.text : null;
 
         private static string Cell(UIViewQuickCell cell)
         {

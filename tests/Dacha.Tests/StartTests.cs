@@ -46,11 +46,11 @@ namespace Dacha.Tests
         public void ClientAcceptsOnlyValidAddressesAndConnectsToLoopback()
         {
             using var game = new Game();
-            Assert.Contains("buttons: apply(disabled)", game.Run("click client"));
+            Assert.Contains("buttons: apply(disabled)[Apply]", game.Run("click client"));
             foreach (var bad in new[] { "abc", "1.2.3", "127.0.0.1:70000" })
-                Assert.Contains("buttons: apply(disabled)", game.Run("type address " + bad));
+                Assert.Contains("buttons: apply(disabled)[Apply]", game.Run("type address " + bad));
             foreach (var good in new[] { "127.0.0.1:7777", "example.org", "127.0.0.1" })
-                Assert.Contains("buttons: apply\n", game.Run("type address " + good).Replace("\r", ""));
+                Assert.Contains("buttons: apply[Apply]\n", game.Run("type address " + good).Replace("\r", ""));
 
             game.Run("click apply", "wait 1");
             Assert.True(NetworkClient.active);
@@ -77,7 +77,7 @@ namespace Dacha.Tests
             File.WriteAllText(Path.Combine(game.DataPath, "map.json"), "{}");
             File.WriteAllText(Path.Combine(game.DataPath, "world.json"), "{}");
 
-            Assert.Contains("buttons: single host client delete", game.Run("click delete"));
+            Assert.Contains("buttons: single[Single] host[Host] client[Client] delete[Delete saves]", game.Run("click delete"));
             Assert.False(File.Exists(Path.Combine(game.DataPath, "map.json")));
             Assert.False(File.Exists(Path.Combine(game.DataPath, "world.json")));
             game.Run("click single", "wait 1");
