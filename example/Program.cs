@@ -127,6 +127,16 @@ namespace Dacha.Example
             if (player != null && player.Inventory != null)
                 lines.Add("inventory: " + string.Join(", ", player.Inventory.slots.Select(s => $"{s.item.Key} x{s.amount}"))
                     + $"; current: {player.Inventory.CurrentItem?.Key}");
+            var terrain = player != null && player.FreeFly != null ? player.FreeFly.terrainWorld : null;
+            if (terrain != null)
+            {
+                var at = Helpers.GetPrivateField<alrilix.economy.TerrainContext>(player.FreeFly, "terrainContext").targetPoint;
+                var rows = new List<string>();
+                for (int dz = 1; dz >= -1; dz--)
+                    rows.Add(string.Join(" ", Enumerable.Range(-1, 3).Select(dx => terrain.TData.GetInterpolatedHeight(
+                        (at.x + dx) / terrain.TData.size.x, (at.z + dz) / terrain.TData.size.z).ToString("0.00", CultureInfo.InvariantCulture))));
+                lines.Add($"ground at ({at.x:0.0}, {at.z:0.0}), 1 m apart: {string.Join(" / ", rows)}; resource: {player.FreeFly.resource:0.###}");
+            }
             foreach (var cooldown in Live().Select(go => go.GetComponent<UIViewCooldown>()).Where(c => c != null))
             {
                 var bar = Helpers.GetPrivateField<RectTransform>(cooldown, "panel").sizeDelta;

@@ -23,6 +23,7 @@ namespace Dacha.Example
     {
         public const int TerrainLayer = 8;
         public const int LootLayer = 9;
+        public const int NetTerrainLayer = 10;
         public static readonly Vector3 SpawnPoint = new Vector3(32, 5, 32);
 
         public const string TerrainKey = "352008b7e456e504881733559cb2a2f6";
@@ -40,6 +41,7 @@ namespace Dacha.Example
         {
             LayerMask.SetLayerName(TerrainLayer, "Terrain");
             LayerMask.SetLayerName(LootLayer, "Loot");
+            LayerMask.SetLayerName(NetTerrainLayer, "NetTerrain");
             Engine.RegisterScene("entry", BuildEntry);
             Engine.RegisterScene("voxel", BuildVoxel);
         }
@@ -195,7 +197,7 @@ namespace Dacha.Example
                 Item<HandItem>("hand", "Hand", 0.3f),
                 Item<HandItem>(EmptyHandKey, "Empty hand", 0.3f),
                 Item<SeedItem>("seed-carrot", "Carrot seed", 0.5f, ("plantKey", "plant-carrot")),
-                Item<ShovelItem>("shovel", "Shovel", 0.5f, ("amount", 1f), ("brushSize", 4f), ("height", 1f), ("isGardenTool", true)),
+                Item<ShovelItem>("shovel", "Shovel", 0.5f, ("amount", -0.5f), ("brushSize", 4f), ("height", 1f), ("isGardenTool", true)),
                 Item<RakeItem>("rake", "Rake", 0.5f, ("amount", 0.5f), ("brushSize", 6f), ("height", 1f), ("isGardenTool", true)),
                 Item<SickleItem>("sickle", "Sickle", 0.5f, ("amount", 1f), ("brushSize", 4f), ("height", 1f), ("isGardenTool", true)),
                 Item<PoopItem>("poop", "Poop", 0.5f, ("spawnKey", "loot-carrot")),
@@ -260,11 +262,12 @@ namespace Dacha.Example
         {
             Set(root.GetComponent<Loot>(), ("item", Items[item]));
             Box(root, new Vector3(0.6f, 0.6f, 0.6f));
+            if (item == "poop")
+                root.AddComponent<FragileTerrainObserver>();
         }, LootLayer);
 
-        private static GameObject TerrainPrefab()
+        private static TerrainData FlatTerrain()
         {
-            var chunk = Engine.Prefab("terrain-chunk", root => root.AddComponent<TerrainChunk>());
             var data = new TerrainData { heightmapResolution = 129, size = new Vector3(64, 10, 64) };
             data.SetDetailResolution(129, 16);
             var flat = new float[129, 129];
@@ -272,6 +275,13 @@ namespace Dacha.Example
                 for (int x = 0; x < 129; x++)
                     flat[y, x] = 0.5f;
             data.SetHeights(0, 0, flat);
+            return data;
+        }
+
+        private static GameObject TerrainPrefab()
+        {
+            var chunk = Engine.Prefab("terrain-chunk", root => root.AddComponent<TerrainChunk>());
+            var data = FlatTerrain();
             return WorldObject<alrilix.core.TerrainWorld>("terrain-world", TerrainKey, root =>
             {
                 root.AddComponent<Terrain>().terrainData = data;
@@ -295,7 +305,7 @@ namespace Dacha.Example
             var fly = root.AddComponent<FreeFly>();
             fly.uiAnchor = Make("ui-anchor", root).transform;
             fly.reach = 40f;
-            fly.objectLayer = ~0;
+            fly.objectLayer = ~(1 << NetTerrainLayer);
             Hero(Make("hero", root));
         });
 
@@ -320,6 +330,7 @@ namespace Dacha.Example
                 new GrowState { iteration = 2, viewKey = "carrot-stage-2" },
             }));
             Box(root, new Vector3(0.5f, 0.5f, 0.5f));
+            root.AddComponent<StickyTerrainObserver>();
             Add<PlantView>(Make("carrot-stage-0", root), ("key", "carrot-stage-0"));
         });
 
@@ -364,6 +375,13 @@ namespace Dacha.Example
             camera.transform.rotation = Quaternion.LookRotation(SpawnPoint + new Vector3(0, 0, 4) - camera.transform.position, Vector3.up);
 
             Make("Directional Light").AddComponent<Light>();
+
+            var netTerrain = Make("net-terrain");
+            netTerrain.layer = NetTerrainLayer;
+            var netData = FlatTerrain();
+            netTerrain.AddComponent<Terrain>().terrainData = netData;
+            netTerrain.AddComponent<TerrainCollider>().terrainData = netData;
+            netTerrain.AddComponent<alrilix.networking.TerrainWorld>();
 
             DialogueView();
         }

@@ -294,6 +294,7 @@ namespace alrilix.core
                 {
                     chunksMap[chunkCoord].ApplyPatch(new Vector2Int(xStart, zStart), patchHeights);
                 }
+                CallChunkChanged(chunkCoord);
             }
         }
 
