@@ -137,6 +137,12 @@ namespace Dacha.Example
                         (at.x + dx) / terrain.TData.size.x, (at.z + dz) / terrain.TData.size.z).ToString("0.00", CultureInfo.InvariantCulture))));
                 lines.Add($"ground at ({at.x:0.0}, {at.z:0.0}), 1 m apart: {string.Join(" / ", rows)}; resource: {player.FreeFly.resource:0.###}");
             }
+            foreach (var plant in UnityEngine.Object.FindObjectsByType<alrilix.game.Plant>(FindObjectsSortMode.None))
+                lines.Add($"plant {plant.GetKey()} at ({plant.transform.position.x:0.0}, {plant.transform.position.z:0.0}): iteration {plant.Iteration}, views "
+                    + string.Join(" ", plant.GetComponentsInChildren<alrilix.graphics.PlantView>().Select(v => v.Key)));
+            var loot = UnityEngine.Object.FindObjectsByType<alrilix.economy.Loot>(FindObjectsSortMode.None);
+            if (loot.Length > 0)
+                lines.Add("loot: " + string.Join(", ", loot.Select(l => $"{l.GetKey()} ({l.transform.position.x:0.0}, {l.transform.position.z:0.0})")));
             foreach (var cooldown in Live().Select(go => go.GetComponent<UIViewCooldown>()).Where(c => c != null))
             {
                 var bar = Helpers.GetPrivateField<RectTransform>(cooldown, "panel").sizeDelta;

@@ -173,6 +173,7 @@ namespace alrilix.core
             if (isServer)
             {
                 Create(generator.GetUniqueId(), data);
+                worldDataProvider.PostAsync(worldData);
             }
             else
             {
