@@ -151,6 +151,9 @@ namespace Dacha.Example
             }
             foreach (var tip in Live().Select(go => go.GetComponent<UIViewTip>()).Where(t => t != null))
                 lines.Add($"tip: {Helpers.GetPrivateField<TextMeshProUGUI>(tip, "label").text} [{Helpers.GetPrivateField<Image>(tip, "icon").sprite?.name}]");
+            foreach (var view in Live().Select(go => go.GetComponent<FullScreenDialogueView>()).Where(v => v != null && Shown(v)))
+                if (Helpers.GetPrivateField<GameObject>(view, "currentPortrait") is GameObject portrait && portrait != null)
+                    lines.Add($"portrait: {portrait.GetComponent<Image>().sprite.name} at {portrait.transform.parent.name}");
             foreach (var label in GUILayout.FrameLabels)
                 lines.Add("gui: " + label);
             return string.Join(Environment.NewLine, lines) + Environment.NewLine;

@@ -1,4 +1,5 @@
 using Mirror;
+using UnityEngine;
 
 namespace alrilix.core
 {
@@ -8,5 +9,6 @@ namespace alrilix.core
 
         void SpawnPlayer(NetworkConnectionToClient conn);
         void Create(WorldObjectData data);
+        T FindWithKey<T>(string key) where T : Component;
     }
 }

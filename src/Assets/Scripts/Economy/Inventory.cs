@@ -108,7 +108,7 @@ namespace alrilix.economy
         }
 
         [Server]
-        private void AddItemInternal(ItemSlot slot)
+        internal void AddItemInternal(ItemSlot slot)
         {
             for (int i = 0; i < slots.Count; i++)
             {

@@ -17,7 +17,7 @@ namespace alrilix.game
         [YarnFunction("has_item")]
         public static bool HasItem(string heroKey, string itemKey)
         {
-            economy.Inventory inventory = null;
+            economy.Inventory inventory = core.IWorldManager.instance.FindWithKey<economy.Inventory>(heroKey);
             if (inventory is null)
                 return false;
             return inventory.slots.Any(item => item.item.Key == itemKey);
@@ -25,7 +25,7 @@ namespace alrilix.game
         [YarnFunction("has_items")]
         public static bool HasItems(string heroKey, string itemKey, int count)
         {
-            economy.Inventory inventory = null;
+            economy.Inventory inventory = core.IWorldManager.instance.FindWithKey<economy.Inventory>(heroKey);
             if (inventory is null)
                 return false;
             core.WorldCMS.Instance.GetItem(itemKey);
@@ -39,10 +39,11 @@ namespace alrilix.game
         [YarnCommand("add_item")]
         public static void AddItem(string heroKey, string itemKey, int count)
         {
-            core.WorldObject hero = null;
+            core.WorldObject hero = core.IWorldManager.instance.FindWithKey<core.WorldObject>(heroKey);
             if (hero is null)
                 return;
             var item = core.WorldCMS.Instance.GetItem(itemKey);
+            hero.GetComponent<economy.Inventory>().AddItemInternal(new economy.ItemSlot { item = item, amount = count });
         }
     }
 }

@@ -41,6 +41,7 @@ namespace alrilix.ui
             BuildPortraits();
         }
 
+        [YarnCommand("portrait")]
         public void SetPortrait(string key, string anchorKey)
         {
             if (currentPortrait != null)
