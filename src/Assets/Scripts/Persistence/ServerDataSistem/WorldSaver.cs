@@ -52,7 +52,10 @@ namespace alrilix.core
             generator = new IDGenerator(maxId);
 
             wocreator.AddDecorator<ServerWODispatcherDecorator>();
-            CreateWorld();
+            if (worldData.worldObjects.Any())
+                LoadGame(new Dictionary<int, WorldObjectData>(worldData.worldObjects));
+            else
+                CreateWorld();
 
             Debug.Log("World is init");
         }
@@ -210,7 +213,8 @@ namespace alrilix.core
         {
             Vector3 position = GameObject.FindGameObjectWithTag("spawn-point").transform.position;
 
-            GameObject player = Create(generator.GetUniqueId(), new WorldObjectData { Key = "a39ec9fe6637dc046b8a87e795dffbd4", position = position });
+            WorldObject saved = FindWithKey<WorldObject>("a39ec9fe6637dc046b8a87e795dffbd4");
+            GameObject player = saved != null ? saved.gameObject : Create(generator.GetUniqueId(), new WorldObjectData { Key = "a39ec9fe6637dc046b8a87e795dffbd4", position = position });
             NetworkServer.AddPlayerForConnection(conn, player);
             
         }
@@ -230,7 +234,7 @@ namespace alrilix.core
 
             if(wo.TryGetComponent<ITerrainObserver>(out var obs))
             {
-                obs.Init(terrainWorld);
+                obs.Init(terrainWorld ?? (terrainWorld = FindFirstObjectByType<TerrainWorld>()));
             }
 
             return wo.gameObject;
