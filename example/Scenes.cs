@@ -107,7 +107,7 @@ namespace Dacha.Example
         {
             sprites.Clear();
             Items = MakeItems();
-            var uiPrefabs = new List<GameObject> { MainMenu(), AddressInput(), QuickPanel(), QuickCell(), Cooldown(), Tip() };
+            var uiPrefabs = new List<GameObject> { MainMenu(), AddressInput(), QuickPanel(), QuickCell(), Cooldown(), Tip(), ButtonView() };
 
             Make("Localization").AddComponent<alrilix.core.Localization>();
 
@@ -169,6 +169,15 @@ namespace Dacha.Example
             root.AddComponent<RectTransform>();
             var bar = Make("bar", root).AddComponent<RectTransform>();
             Add<UIViewCooldown>(root, ("key", "cooldown"), ("panel", bar));
+        });
+
+        private static GameObject ButtonView() => Engine.Prefab("button", root =>
+        {
+            root.AddComponent<RectTransform>();
+            root.AddComponent<Image>();
+            Text("caption", root, "Use");
+            root.AddComponent<Button>();
+            Add<UIViewButton>(root, ("key", "button"));
         });
 
         private static GameObject Tip() => Engine.Prefab("tip", root =>
@@ -255,8 +264,19 @@ namespace Dacha.Example
         {
             TerrainPrefab(), SunPrefab(), PlayerPrefab(), TraderPrefab(), DachaPrefab(), PlantPrefab(),
             Loot("loot-shovel", "shovel"), Loot("loot-rake", "rake"), Loot("loot-sickle", "sickle"),
-            Loot("loot-poop", "poop"), Loot("loot-carrot", "carrot"),
+            Loot("loot-poop", "poop"), Loot("loot-carrot", "carrot"), VoxelWorldPrefab(),
         };
+
+        private static GameObject VoxelWorldPrefab()
+        {
+            var materials = new List<Material> { new Material(Shader.Find("ground")), new Material(Shader.Find("grass")) };
+            var chunk = Engine.Prefab("voxel-chunk", root =>
+            {
+                root.AddComponent<MeshRenderer>().materials = materials.ToArray();
+                Add<VoxelChunk>(root, ("materials", materials));
+            });
+            return WorldObject<VoxelWorld>("voxel-world", "voxel-world", root => root.GetComponent<VoxelWorld>().chunkPrefab = chunk);
+        }
 
         private static GameObject Loot(string key, string item) => WorldObject<Loot>(key, key, root =>
         {

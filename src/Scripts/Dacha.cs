@@ -18,6 +18,7 @@ namespace alrilix.game
         public void Visit(ExamplePlayer player)
         {
             this.player = player;
+            OnVisit?.Invoke(player, this);
             if (player.Inventory.CurrentItem != null)
             {
                 player.Inventory.OnCurrentItemChanged += CurrentItemChangedHandler;
@@ -39,6 +40,7 @@ namespace alrilix.game
         {
             interactMarker.ChangeVisibility(false);
             hand.Inventory.OnCurrentItemChanged -= CurrentItemChangedHandler;
+            OnLeave?.Invoke(hand, this);
         }
         private void OnDestroy()
         {

@@ -44,8 +44,9 @@ namespace Dacha.Tests
             Assert.Equal(5f, Height(30f, 30f));
             Assert.Equal(7, World.TData.GetDetailLayer(65, 65, 1, 1, 0)[0, 0]);
             Assert.Equal(12, World.TData.GetDetailLayer(62, 62, 1, 1, 0)[0, 0]);
-            Assert.True(Object.FindFirstObjectByType<KinematicCharacterController.Examples.ExamplePlayer>().FreeFly.resource > 0);
-            Assert.NotNull(Object.FindFirstObjectByType<ParticlesView>());
+            Assert.True(Object.FindFirstObjectByType<ExamplePlayer>().FreeFly.resource > 0);
+            var target = Helpers.GetPrivateField<TerrainContext>(Object.FindFirstObjectByType<ExamplePlayer>().FreeFly, "terrainContext").targetPoint;
+            Assert.Equal(target, Object.FindFirstObjectByType<ParticlesView>().transform.position);
             game.Run("wait 2.1");
             Assert.Null(Object.FindFirstObjectByType<ParticlesView>());
         }

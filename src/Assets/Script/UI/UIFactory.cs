@@ -4,6 +4,7 @@ using KinematicCharacterController.Examples;
 using alrilix.core;
 using alrilix.economy;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace alrilix.ui
@@ -157,7 +158,7 @@ namespace alrilix.ui
                 Destroy(go);
             }
         }
-        public GameObject CreateUIButton(string key, Action onClick, Action onClose,
+        public GameObject CreateUIButton(string key, Action onClick, UnityEvent onClose,
             Transform worldTarget = null)
         {
             var go = CreateUIView(key, worldTarget);
@@ -175,13 +176,13 @@ namespace alrilix.ui
                 });
             }
 
-            onClose += CloseHandler;
+            onClose.AddListener(CloseHandler);
 
             return go;
 
             void CloseHandler()
             {
-                onClose -= CloseHandler;
+                onClose.RemoveListener(CloseHandler);
                 button.onClick.RemoveAllListeners();
                 Destroy(go);
             }
