@@ -48,22 +48,15 @@ namespace Unity.Mathematics
         public static int clamp(int v, int lo, int hi) => max(lo, min(hi, v));
         public static float clamp(float v, float lo, float hi) => max(lo, min(hi, v));
         public static float3 clamp(float3 v, float3 lo, float3 hi) => max(lo, min(hi, v));
-        public static float saturate(float v) => clamp(v, 0f, 1f);
         public static float floor(float v) => MathF.Floor(v);
         public static float3 floor(float3 v) => new float3(MathF.Floor(v.x), MathF.Floor(v.y), MathF.Floor(v.z));
         public static float ceil(float v) => MathF.Ceiling(v);
         public static float3 ceil(float3 v) => new float3(MathF.Ceiling(v.x), MathF.Ceiling(v.y), MathF.Ceiling(v.z));
-        public static float round(float v) => MathF.Round(v);
-        public static float3 round(float3 v) => new float3(MathF.Round(v.x), MathF.Round(v.y), MathF.Round(v.z));
-        public static float sqrt(float v) => MathF.Sqrt(v);
-        public static float3 sqrt(float3 v) => new float3(MathF.Sqrt(v.x), MathF.Sqrt(v.y), MathF.Sqrt(v.z));
         public static float lerp(float a, float b, float t) => a + (b - a) * t;
         public static float3 lerp(float3 a, float3 b, float t) => a + (b - a) * t;
         public static float3 lerp(float3 a, float3 b, float3 t) => a + (b - a) * t;
         public static float dot(float3 a, float3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static float length(float3 v) => MathF.Sqrt(dot(v, v));
         public static float distance(float3 a, float3 b) => length(a - b);
-        public static float3 normalize(float3 v) => v / length(v);
-        public static float3 cross(float3 a, float3 b) => new float3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     }
 }

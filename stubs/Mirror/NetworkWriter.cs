@@ -75,7 +75,6 @@ namespace Mirror
             return copy;
         }
 
-        public ArraySegment<byte> ToArraySegment() => new ArraySegment<byte>(buffer, 0, position);
 
         public override string ToString() => $"[{BitConverter.ToString(buffer, 0, position)} @ {position}]";
     }

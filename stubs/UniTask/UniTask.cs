@@ -181,7 +181,6 @@ namespace Cysharp.Threading.Tasks
         readonly UniTaskSource<T> source = new UniTaskSource<T>();
         public UniTask<T> Task => new UniTask<T>(source);
         public bool TrySetResult(T result) => source.TrySetResult(result);
-        public bool TrySetException(Exception exception) => source.TryFail(exception);
         public bool TrySetCanceled(CancellationToken cancellationToken = default) => source.TryCancel(cancellationToken);
     }
 

@@ -20,8 +20,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time => (float)timeD;
-        public static float unscaledTime => (float)unscaledD;
-        public static float realtimeSinceStartup => (float)unscaledD;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
 
@@ -38,7 +36,6 @@ namespace UnityEngine
     {
         static string dataPath;
         public static event Action quitting;
-        public static bool isPlaying => true;
         public static string absoluteURL => "";
         public static string persistentDataPath
         {
@@ -85,8 +82,6 @@ namespace UnityEngine
         public static bool HasKey(string key) => Data.ContainsKey(key);
         public static string GetString(string key, string defaultValue = "") => Data.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static void SetString(string key, string value) { Data[key] = value; Save(); }
-        public static int GetInt(string key, int defaultValue = 0) => Data.TryGetValue(key, out var v) && v is long l ? (int)l : defaultValue;
-        public static void SetInt(string key, int value) { Data[key] = (long)value; Save(); }
         public static void DeleteAll() { Data.Clear(); Save(); }
         public static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Data, Formatting.Indented));
         internal static void ResetState() { data = null; loadedFrom = null; }
@@ -119,7 +114,6 @@ namespace UnityEngine
     {
         public static void Log(object message) => Console.Out.WriteLine(message);
         public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Console.Out.WriteLine("[Warning] " + message);
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.Out.WriteLine("[Error] " + message);

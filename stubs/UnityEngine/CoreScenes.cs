@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         Action<AsyncOperation> done;
         public bool isDone { get; private set; }
-        public float progress => isDone ? 1f : 0f;
         public event Action<AsyncOperation> completed
         {
             add { if (isDone) value?.Invoke(this); else done += value; }
@@ -36,11 +35,6 @@ namespace UnityEngine.SceneManagement
         public string name => data?.name;
         public bool isLoaded => data != null && data.loaded && Engine.scenes.Contains(data);
         public bool IsValid() => data != null;
-        public GameObject[] GetRootGameObjects()
-        {
-            var d = data;
-            return Engine.objects.Where(g => !g.destroyed && d != null && g.sceneData == d && g.transform.parentT == null).ToArray();
-        }
     }
 
     public static class SceneManager
@@ -48,7 +42,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount => Engine.scenes.Count;
         public static Scene GetSceneAt(int index) => new Scene(Engine.scenes[index]);
         public static Scene GetSceneByName(string name) => new Scene(Engine.scenes.FirstOrDefault(s => s.name == name));
-        public static Scene GetActiveScene() => new Scene(Engine.active);
         public static bool SetActiveScene(Scene scene)
         {
             if (!scene.isLoaded) return false;

@@ -57,6 +57,5 @@ namespace UnityEngine
         // Gizmos are drawn only in Unity's editor: in a player they draw nothing.
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 }

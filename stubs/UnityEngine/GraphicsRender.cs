@@ -31,7 +31,6 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => textures[name] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out var t) ? t : null;
         public void SetVector(string name, Vector4 value) => vectors[name] = value;
-        public Vector4 GetVector(string name) => vectors.TryGetValue(name, out var v) ? v : Vector4.zero;
         public void SetFloat(string name, float value) => floats[name] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out var f) ? f : 0f;
         protected internal override Object CloneAsset() => new Material(this);
@@ -75,7 +74,6 @@ namespace UnityEngine
             subMeshes[submesh] = (int[])tris.Clone();
             RecalculateBounds();
         }
-        public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
         public void RecalculateBounds()
         {
             if (verts.Length == 0) { bounds = default; return; }
@@ -111,7 +109,6 @@ namespace UnityEngine
         [SerializeField] Material[] m_Materials = new Material[0];
         public bool enabled { get; set; } = true;
         public Material[] materials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])(value ?? new Material[0]).Clone(); }
-        public Material[] sharedMaterials { get => materials; set => materials = value; }
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         public Material sharedMaterial
         {
@@ -140,10 +137,7 @@ namespace UnityEngine
     {
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float aspect => (float)Screen.width / Screen.height;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
 
         public static Camera main
         {
@@ -184,7 +178,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
         public LightType type { get; set; } = LightType.Directional;
     }
 
@@ -194,10 +187,6 @@ namespace UnityEngine
         Dictionary<string, object> Params => parameters ??= new Dictionary<string, object>();
         public void SetFloat(string name, float value) => Params[name] = value;
         public float GetFloat(string name) => Params.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void SetBool(string name, bool value) => Params[name] = value;
-        public bool GetBool(string name) => Params.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetTrigger(string name) => Params[name] = true;
-        public void ResetTrigger(string name) => Params[name] = false;
     }
 
     public class Canvas : Behaviour { }

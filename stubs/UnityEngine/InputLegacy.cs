@@ -27,10 +27,7 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => Control(key)?.isPressed ?? false;
         public static bool GetKeyDown(KeyCode key) => Control(key)?.wasPressedThisFrame ?? false;
-        public static bool GetKeyUp(KeyCode key) => Control(key)?.wasReleasedThisFrame ?? false;
-        public static bool GetMouseButton(int button) => Mouse.current.Button(button)?.isPressed ?? false;
         public static bool GetMouseButtonDown(int button) => Mouse.current.Button(button)?.wasPressedThisFrame ?? false;
-        public static bool GetMouseButtonUp(int button) => Mouse.current.Button(button)?.wasReleasedThisFrame ?? false;
 
         public static Vector3 mousePosition
         {

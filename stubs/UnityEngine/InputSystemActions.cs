@@ -53,7 +53,6 @@ namespace UnityEngine.InputSystem
         public InputActionType type => m_Type;
         public bool enabled => m_Enabled;
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(B.ToArray());
-        public bool triggered => m_Enabled && m_PerformedFrame > 0 && m_PerformedFrame == Time.frameCount;
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
@@ -82,13 +81,6 @@ namespace UnityEngine.InputSystem
             s_Enabled.Add(this);
         }
 
-        public void Disable()
-        {
-            if (!m_Enabled) return;
-            m_Enabled = false;
-            s_Enabled.Remove(this);
-            if (m_InProgress) { m_InProgress = false; Raise(canceled, InputActionPhase.Canceled, m_Active); }
-        }
 
         public TValue ReadValue<TValue>() where TValue : struct
             => m_Enabled && m_Active != null ? CallbackContext.Convert<TValue>(m_Active.ReadValueAsObject()) : default;

@@ -78,7 +78,6 @@ namespace UnityEngine.InputSystem
         }
         public static Keyboard current => InputDevices.keyboard;
         public KeyControl this[Key key] => key > Key.None && (int)key <= keys.Length ? keys[(int)key - 1] : throw new ArgumentOutOfRangeException(nameof(key));
-        public KeyControl spaceKey => this[Key.Space];
         public void SetKey(Key key, bool pressed) => this[key].Set(pressed);
     }
 

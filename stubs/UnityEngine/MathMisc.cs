@@ -25,12 +25,6 @@ namespace UnityEngine
                 for (int i = 0; i < 32; i++) if (names[i] == name) return i;
             return -1;
         }
-        public static int GetMask(params string[] layerNames)
-        {
-            int m = 0;
-            foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-            return m;
-        }
         public override string ToString() => m_Mask.ToString();
     }
 
@@ -68,7 +62,6 @@ namespace UnityEngine
             float s = timeEnd == timeStart ? 0 : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0, s), new Keyframe(timeEnd, valueEnd, s, 0));
         }
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
         public float Evaluate(float time)
         {
             var k = m_Keys;
