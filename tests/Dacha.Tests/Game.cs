@@ -15,8 +15,12 @@ namespace Dacha.Tests
 
         public Game(string dataPath = null)
         {
+            if (dataPath == null)
+            {
+                string created = Directory.CreateDirectory(DataPath).FullName;
+                AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(created, true);
+            }
             DataPath = dataPath ?? DataPath;
-            Directory.CreateDirectory(DataPath);
             Console.SetOut(Log);
             Engine.Reset();
             Application.persistentDataPath = DataPath;
