@@ -115,10 +115,17 @@ namespace Dacha.Tests
             {
                 data = game.DataPath;
                 var net = Object.FindFirstObjectByType<NetTerrainWorld>();
+                var heights = net.GetComponent<Terrain>().terrainData;
                 net.CmdModifyTerrain(new Vector3(10, 0, 10), 2, 0);
+                net.CmdModifyTerrain(new Vector3(11, 0, 11), 2, 0);
                 Assert.Equal("2,2", net.syncedChunks.Keys.Single());
-                Assert.Equal(5.1f, net.GetComponent<Terrain>().terrainData.GetHeight(19, 19), 3);
-                Assert.Equal(5.1f, net.GetComponent<Terrain>().terrainData.GetHeight(16, 16), 3);
+                Assert.Equal(5.1f, heights.GetHeight(20, 20), 3);
+                Assert.Equal(5.1f, heights.GetHeight(22, 22), 3);
+                Assert.Equal(5f, heights.GetHeight(16, 16), 3);
+                net.CmdModifyTerrain(new Vector3(12, 0, 12), 2, 1);
+                Assert.Equal(new[] { "2,2", "2,3", "3,2", "3,3" }, net.syncedChunks.Keys.OrderBy(k => k));
+                net.CmdModifyTerrain(new Vector3(64, 0, 64), 2, 0);
+                Assert.Equal(5.1f, heights.GetHeight(128, 128), 3);
                 game.Quit();
             }
             var chunks = JObject.Parse(File.ReadAllText(Path.Combine(data, "map.json")))["Chunks"];
@@ -128,7 +135,12 @@ namespace Dacha.Tests
             again.Run("click single", "wait 1");
             var loaded = Object.FindFirstObjectByType<NetTerrainWorld>();
             Assert.Equal((string)chunks["2,2"], loaded.syncedChunks["2,2"]);
-            Assert.Equal(5.1f, loaded.GetComponent<Terrain>().terrainData.GetHeight(16, 16), 3);
+            var loadedHeights = loaded.GetComponent<Terrain>().terrainData;
+            Assert.Equal(5.1f, loadedHeights.GetHeight(20, 20), 3);
+            Assert.Equal(5.1f, loadedHeights.GetHeight(22, 22), 3);
+            Assert.Equal(4.9f, loadedHeights.GetHeight(24, 24), 3);
+            Assert.Equal(5f, loadedHeights.GetHeight(16, 16), 3);
+            Assert.Equal(5.1f, loadedHeights.GetHeight(128, 128), 3);
         }
 
         [Fact]

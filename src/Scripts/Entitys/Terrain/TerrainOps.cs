@@ -7,7 +7,9 @@ namespace alrilix.networking
         public static float[,] Apply(TerrainData tData,
                                      Vector3 worldPos,
                                      float brushSize,
-                                     byte opId)
+                                     byte opId,
+                                     out int xStart,
+                                     out int zStart)
         {
             var terrain = Terrain.activeTerrain;
 
@@ -20,8 +22,8 @@ namespace alrilix.networking
             int cz = Mathf.RoundToInt(normZ * (res - 1));
             int half = Mathf.CeilToInt(brushSize / 2f);
 
-            int xStart = Mathf.Clamp(cx - half, 0, res - 1);
-            int zStart = Mathf.Clamp(cz - half, 0, res - 1);
+            xStart = Mathf.Clamp(cx - half, 0, res - 1);
+            zStart = Mathf.Clamp(cz - half, 0, res - 1);
             int side = (int)Mathf.Clamp(brushSize, 1f, res - Mathf.Max(xStart, zStart));
 
             float[,] local2 = tData.GetHeights(xStart, zStart, side, side);

@@ -70,14 +70,18 @@ namespace alrilix.networking
                                      byte    operationId)
         {
             // 1. Применяем на сервере
-            float[,] patch = TerrainOps.Apply(tData, worldPos, brushSize, operationId);
+            float[,] patch = TerrainOps.Apply(tData, worldPos, brushSize, operationId, out int xStart, out int zStart);
             
-            // 2. Кладём в syncDictionary
-            Vector2Int chunk = heightmapPNG.GetChunkCoord(worldPos);
-            string key = $"{chunk.x},{chunk.y}";
-            Debug.Log(key);
-            string b64 = TerrainHeightmapPNG.Encode(patch);
-            syncedChunks[key] = b64;
+            // 2. Кладём в syncDictionary каждый задетый чанк целиком
+            int res = tData.heightmapResolution, side = patch.GetLength(0);
+            for (int cz = zStart / chunkSize.y; cz <= (zStart + side - 1) / chunkSize.y; cz++)
+                for (int cx = xStart / chunkSize.x; cx <= (xStart + side - 1) / chunkSize.x; cx++)
+                {
+                    int x0 = cx * chunkSize.x, z0 = cz * chunkSize.y;
+                    string key = $"{cx},{cz}";
+                    Debug.Log(key);
+                    syncedChunks[key] = TerrainHeightmapPNG.Encode(tData.GetHeights(x0, z0, Mathf.Min(chunkSize.x, res - x0), Mathf.Min(chunkSize.y, res - z0)));
+                }
         }
         #endregion
     }
