@@ -243,7 +243,8 @@ namespace Dacha.Tests
             var writer = new NetworkWriter();
             writer.WriteFloat2DArray(heights);
             ItemSlotDataSerializers.WriteWorldObjectData(writer, new ItemSlot { item = WorldCMS.Instance.GetItem("carrot"), amount = 4 });
-            var data = new WorldObjectData { Key = "plant-carrot", iteration = 2, position = new Vector3(1, 2, 3) };
+            var data = new WorldObjectData { Key = "plant-carrot", iteration = 2, position = new Vector3(1, 2, 3),
+                FSM = new FSMData { currentState = "trade", states = new Dictionary<string, BaseState> { ["trade"] = new Step { name = "Trade" } } } };
             WorldObjectDataSerializers.WriteWorldObjectData(writer, data);
 
             var reader = new NetworkReader(writer.ToArray());
@@ -254,6 +255,8 @@ namespace Dacha.Tests
             var back = WorldObjectDataSerializers.ReadWorldObjectData(reader);
             Assert.True(back.Equals(data));
             Assert.Equal(new Vector3(1, 2, 3), back.position.Value);
+            Assert.Equal("trade", back.FSM.currentState);
+            Assert.Equal("Trade", Assert.IsType<Step>(back.FSM.states["trade"]).StateName);
 
             var oversized = new NetworkWriter();
             oversized.WriteInt(1000);

@@ -158,7 +158,7 @@ public static class WorldObjectDataSerializers {
         w.Write(json);
     }
     public static WorldObjectData ReadWorldObjectData(this Mirror.NetworkReader r){
-        return Newtonsoft.Json.JsonConvert.DeserializeObject<WorldObjectData>(r.ReadString());
+        return Newtonsoft.Json.JsonConvert.DeserializeObject<WorldObjectData>(r.ReadString(),JSONSettings.fsmStates);
     }
 }
 }
