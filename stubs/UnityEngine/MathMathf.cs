@@ -68,8 +68,8 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random rng = new System.Random(0);
-        static Random() { Engine.Resetting += () => rng = new System.Random(0); }
+        static System.Random rng = new System.Random((int)DateTime.Now.Ticks);
+        static Random() { Engine.Resetting += () => rng = new System.Random((int)DateTime.Now.Ticks); }
         public static float value => rng.Next(0x1000001) / (float)0x1000000;
         public static float Range(float min, float max) => min + (max - min) * value;
         public static int Range(int min, int max) =>

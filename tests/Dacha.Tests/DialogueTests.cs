@@ -94,6 +94,8 @@ namespace Dacha.Tests
             Assert.True(YarnUtils.HasItems(Hero, "seed-carrot", 3));
             Assert.True(YarnUtils.HasItem(Hero, "carrot"));
             Assert.Contains("hotbar: [1 hand] [2 seed-carrot] [3 carrot]", game.Run());
+            Engine.Reset();
+            Assert.NotEqual(rolls, Enumerable.Range(0, 200).Select(_ => YarnUtils.DiceRoll(6)).ToList());
         }
     }
 }
