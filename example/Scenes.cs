@@ -24,6 +24,7 @@ namespace Dacha.Example
         public const int TerrainLayer = 8;
         public const int LootLayer = 9;
         public const int NetTerrainLayer = 10;
+        public const int VoxelLayer = 11;
         public static readonly Vector3 SpawnPoint = new Vector3(32, 5, 32);
 
         public const string TerrainKey = "352008b7e456e504881733559cb2a2f6";
@@ -42,6 +43,7 @@ namespace Dacha.Example
             LayerMask.SetLayerName(TerrainLayer, "Terrain");
             LayerMask.SetLayerName(LootLayer, "Loot");
             LayerMask.SetLayerName(NetTerrainLayer, "NetTerrain");
+            LayerMask.SetLayerName(VoxelLayer, "Voxel");
             Engine.RegisterScene("entry", BuildEntry);
             Engine.RegisterScene("voxel", BuildVoxel);
         }
@@ -272,6 +274,7 @@ namespace Dacha.Example
             var materials = new List<Material> { new Material(Shader.Find("ground")), new Material(Shader.Find("grass")) };
             var chunk = Engine.Prefab("voxel-chunk", root =>
             {
+                root.layer = VoxelLayer;
                 root.AddComponent<MeshRenderer>().materials = materials.ToArray();
                 Add<VoxelChunk>(root, ("materials", materials));
             });
@@ -326,6 +329,7 @@ namespace Dacha.Example
             fly.uiAnchor = Make("ui-anchor", root).transform;
             fly.reach = 40f;
             fly.objectLayer = ~(1 << NetTerrainLayer);
+            fly.blockLayer = 1 << VoxelLayer;
             Hero(Make("hero", root));
         });
 

@@ -75,7 +75,8 @@ namespace alrilix.game
             }
 
             marker = WorldCMS.Instance.InstantiateView<InteractMarkerView>(null, "df0ac2e1703c1d149b8b0a33a18d23f6");
-            marker.Init(this.terrainWorld.GetComponent<Terrain>(), Vector3.one * 0.5f, true);
+            if (terrainWorld != null)
+                marker.Init(this.terrainWorld.GetComponent<Terrain>(), Vector3.one * 0.5f, true);
 
             this.terrainContext = new TerrainContext() { amount = 1, brushSize = brushSize, terrain = this.terrainWorld, voxel = this.voxelWorld, freeFly = this };
             this.lootContext = new LootContext() { player = player };
@@ -153,7 +154,7 @@ namespace alrilix.game
             resource += cost.resources;
 
             item.OnComplite(currentContext);
-            if (isLocalPlayer && currentContext == terrainContext)
+            if (isLocalPlayer && currentContext == terrainContext && terrainContext.terrain != null)
             {
                 terrainContext.terrain.ModifyCmd(netIdentity, terrainContext.sourcePoint, terrainContext.targetPoint, item.Key);
             }

@@ -60,10 +60,29 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public override Bounds bounds => sharedMesh != null ? Mesh.ToWorld(transform, sharedMesh.bounds) : base.bounds;
+        // The nearest front-facing triangle (winding a, b, c faces along Cross(b - a, c - a)), with its face normal.
         internal override bool Cast(Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = default;
-            return sharedMesh != null && base.Cast(ray, maxDistance, out hit);
+            if (sharedMesh == null || !Slab(bounds, ray, out float tmin, out _, out _) || tmin > maxDistance) return false;
+            Vector3[] v = sharedMesh.vertices;
+            int[] tris = sharedMesh.triangles;
+            bool any = false;
+            for (int i = 0; i + 2 < tris.Length; i += 3)
+            {
+                Vector3 a = transform.TransformPoint(v[tris[i]]);
+                Vector3 e1 = transform.TransformPoint(v[tris[i + 1]]) - a, e2 = transform.TransformPoint(v[tris[i + 2]]) - a;
+                Vector3 p = Vector3.Cross(ray.direction, e2), s = ray.origin - a;
+                float det = Vector3.Dot(e1, p);
+                if (det <= 1e-9f) continue;
+                float u = Vector3.Dot(s, p) / det;
+                Vector3 q = Vector3.Cross(s, e1);
+                float w = Vector3.Dot(ray.direction, q) / det, t = Vector3.Dot(e2, q) / det;
+                if (u < 0 || w < 0 || u + w > 1 || t < 0 || t > maxDistance || (any && t >= hit.distance)) continue;
+                hit = new RaycastHit { point = ray.GetPoint(t), normal = Vector3.Cross(e1, e2).normalized, distance = t, collider = this };
+                any = true;
+            }
+            return any;
         }
     }
 

@@ -69,6 +69,31 @@ namespace Dacha.Tests
         }
 
         [Fact]
+        public void InAVoxelWorldTheMouseAndTheRakeEditBlocksThatComeBackAfterARestart()
+        {
+            string data;
+            using (var game = Started())
+            {
+                data = game.DataPath;
+                IWorldManager.instance.Create(new WorldObjectData { Key = "voxel-world" });
+                game.Quit();
+            }
+            using (var game = new Game(data))
+            {
+                game.Run("click single", "wait 1", "point 500 300", "hold left", "release left", "hold left", "release left", "hold right", "release right");
+                Assert.Contains("\"1_0_2\":{\"modifications\":{\"13_9_2\":0,\"13_8_2\":2}}", File.ReadAllText(Path.Combine(data, "world.json")));
+                game.Run("aim loot-rake", "hold left", "wait 0.6", "release left", "wait 0.1", "key Digit3", "point 400 250", "hold left", "wait 0.6", "release left", "wait 0.1");
+                Assert.Contains("\"12_10_1\":2", File.ReadAllText(Path.Combine(data, "world.json")));
+                Assert.DoesNotContain("Exception", game.Log.ToString());
+                game.Quit();
+            }
+            using var again = new Game(data);
+            again.Run("click single", "wait 1");
+            var chunk = Object.FindFirstObjectByType<VoxelWorld>().GetComponentsInChildren<VoxelChunk>().Single(c => c.chunkCoord == new Vector3Int(1, 0, 2));
+            Assert.Equal((0, 2, 2), (Block(chunk, 13, 9, 2), Block(chunk, 13, 8, 2), Block(chunk, 12, 10, 1)));
+        }
+
+        [Fact]
         public void LocalizationPrefersTheSavedLanguageThenTheSystemOneThenEnglish()
         {
             using var game = new Game();
