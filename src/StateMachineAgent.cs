@@ -25,7 +25,7 @@ namespace alrilix.core
         {
             base.Init(objectData);
 
-            if (objectData.FSM != null && objectData.FSM.currentState != string.Empty)
+            if (objectData.FSM != null)
             {
                 Init(objectData.FSM.states, objectData.FSM.entryState, objectData.FSM.endState, objectData.FSM.currentState);
             }

@@ -119,6 +119,11 @@ namespace alrilix.core
                 data.floatValues.Add(variableName, floatValue);
             }
             OnDataChanged?.Invoke(data);
+
+            if (OnValueChangedMap.TryGetValue(variableName, out var callback))
+            {
+                callback?.Invoke(floatValue);
+            }
         }
 
         public override void SetValue(string variableName, bool boolValue)

@@ -33,12 +33,13 @@ namespace alrilix.game
 
         private void CurrentItemChangedHandler(int arg1, int arg2)
         {
-            interactMarker.ChangeVisibility(player.Inventory.CurrentItem.IsGardenTool());
+            interactMarker.ChangeVisibility(player.Inventory.CurrentItem != null && player.Inventory.CurrentItem.IsGardenTool());
         }
 
         public void Leave(ExamplePlayer hand)
         {
-            interactMarker.ChangeVisibility(false);
+            if (interactMarker != null)
+                interactMarker.ChangeVisibility(false);
             hand.Inventory.OnCurrentItemChanged -= CurrentItemChangedHandler;
             OnLeave?.Invoke(hand, this);
         }

@@ -22,5 +22,10 @@ namespace KinematicCharacterController.Examples
             Inventory.Init(this, null);
             Input.Player.Interact.started += _ => FreeFly.UseItem(Inventory.CurrentItem).Forget();
         }
+
+        private void OnDestroy()
+        {
+            Input?.Disable();
+        }
     }
 }

@@ -208,7 +208,7 @@ namespace alrilix.game
                     this.currentContext = this.lootContext;
                     this.lootContext.loot = loot;
 
-                    uiAnchor.position = digPoint;
+                    uiAnchor.position = hit.point;
 
                     ShowTip().Forget();
                     return;
@@ -246,6 +246,10 @@ namespace alrilix.game
                     return;
                 }
                 this.uiAnchor.transform.localPosition = this.initialLocalUiAnchor;
+            }
+            else
+            {
+                this.currentContext = null;
             }
         }
         void HandleEdit()

@@ -12,6 +12,12 @@ namespace alrilix.input
             Player.HotbarSelected.Enable();
         }
 
+        public void Disable()
+        {
+            Player.Interact.Disable();
+            Player.HotbarSelected.Disable();
+        }
+
         public class PlayerActions
         {
             public InputAction Interact { get; } = new InputAction("Interact", InputActionType.Button, "<Mouse>/leftButton");

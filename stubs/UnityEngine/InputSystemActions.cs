@@ -81,6 +81,15 @@ namespace UnityEngine.InputSystem
             s_Enabled.Add(this);
         }
 
+        public void Disable()
+        {
+            if (!m_Enabled) return;
+            m_Enabled = false;
+            m_InProgress = false;
+            m_Active = null;
+            s_Enabled.Remove(this);
+        }
+
 
         public TValue ReadValue<TValue>() where TValue : struct
             => m_Enabled && m_Active != null ? CallbackContext.Convert<TValue>(m_Active.ReadValueAsObject()) : default;

@@ -72,6 +72,10 @@ namespace Dacha.Tests
             string after = again.Run("click single", "wait 1");
             Assert.True(VariableStorage.instance.TryGetValue("$met_trader", out bool kept) && kept);
             Assert.DoesNotContain("bubble-text", after);
+            object seen = null;
+            VariableStorage.instance.Subscribe("$gold", value => seen = value);
+            VariableStorage.instance.SetValue("$gold", 3f);
+            Assert.Equal(3f, seen);
         }
 
         [Fact]
@@ -93,7 +97,7 @@ namespace Dacha.Tests
             YarnUtils.AddItem(Hero, "carrot", 1);
             Assert.True(YarnUtils.HasItems(Hero, "seed-carrot", 3));
             Assert.True(YarnUtils.HasItem(Hero, "carrot"));
-            Assert.Contains("hotbar: [1 hand] [2 seed-carrot] [3 carrot]", game.Run());
+            Assert.Contains("hotbar: [1 hand] [2 seed-carrot*] [3 carrot]", game.Run());
             Engine.Reset();
             Assert.NotEqual(rolls, Enumerable.Range(0, 200).Select(_ => YarnUtils.DiceRoll(6)).ToList());
         }

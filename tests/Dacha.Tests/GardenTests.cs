@@ -23,7 +23,7 @@ namespace Dacha.Tests
         public void SeedPlantsItsPlantAtTheAimedPointAndSavesIt()
         {
             using var game = Started();
-            string look = game.Run("key Digit2", "aim spawn-point", "hold left", "wait 0.6", "release left", "wait 0.1");
+            string look = game.Run("aim spawn-point", "hold left", "wait 0.6", "release left", "wait 0.1");
 
             Assert.Contains("plant plant-carrot at (32.0, 32.0): iteration 0, views carrot-stage-0", look);
             Assert.Contains("plant-carrot", WorldJson(game));

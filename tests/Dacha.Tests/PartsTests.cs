@@ -121,6 +121,8 @@ namespace Dacha.Tests
             var dacha = Object.FindFirstObjectByType<alrilix.game.Dacha>();
             int left = 0;
             dacha.OnLeave += (player, target) => left++;
+            dacha.Leave(Player);
+            Assert.Equal(1, left);
 
             dacha.Visit(Player);
             var marker = dacha.GetComponentInChildren<InteractMarkerView>().GetComponentInChildren<MeshRenderer>();
@@ -130,7 +132,7 @@ namespace Dacha.Tests
 
             dacha.Leave(Player);
             Assert.False(marker.enabled);
-            Assert.Equal(1, left);
+            Assert.Equal(2, left);
             game.Run("key Digit3", "key Digit3");
             Assert.False(marker.enabled);
         }
@@ -168,6 +170,12 @@ namespace Dacha.Tests
             onClose.Invoke();
             game.Run("wait 0.02");
             Assert.True(third == null);
+
+            var footer = factory.CreateUIView("tip", "footer").transform.parent;
+            footer.localScale = Vector3.one * 2;
+            footer.position = new Vector3(640, 40, 0);
+            var placed = factory.CreateUIButton("button", "footer", () => clicked++);
+            Assert.Equal((Vector3.zero, Vector3.one), (placed.transform.localPosition, placed.transform.localScale));
         }
 
         [Fact]
@@ -227,6 +235,17 @@ namespace Dacha.Tests
             Assert.Equal(1f, Value());
             pinch.OnPointerUp(Finger(1, 100));
             Assert.Equal(0.5f, Value());
+
+            new GameObject("events").AddComponent<EventSystem>();
+            var isolated = new GameObject("isolated").AddComponent<OnScreenPinch>();
+            Helpers.SetPrivateField(isolated, "m_UseIsolatedInputActions", true);
+            isolated.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(100, 100);
+            isolated.GetComponent<RectTransform>().position = new Vector3(300, 100, 0);
+            pinch.OnPointerDown(Finger(1, 100));
+            pinch.OnDrag(Finger(2, 2100));
+            Assert.Equal(0.9f, Value(), 4);
+            game.Run("point 300 100", "hold left", "release left");
+            Assert.Equal(0.5f, Value());
         }
 
         private class Pinger : WorldObject
@@ -234,6 +253,11 @@ namespace Dacha.Tests
             public string received;
             [RPCMethod("ping")] private void Ping(string text) => received = text;
             [RPCMethod] public void Clear() => received = null;
+        }
+
+        private class Ponger : WorldObject
+        {
+            [RPCMethod("ping")] private void Pong() { }
         }
 
         [Fact]
@@ -245,14 +269,17 @@ namespace Dacha.Tests
             var rpc = new GameObject("rpc").AddComponent<RPCManager>();
             rpc.Init();
             rpc.RegisterObject(pinger);
+            var ponger = new GameObject("ponger").AddComponent<Ponger>();
+            Helpers.SetPrivateField(ponger, "id", 8);
+            rpc.RegisterObject(ponger);
 
             RPCManager.instance.CallRPC(7, "ping", new object[] { "hi" });
             Assert.Equal("hi", pinger.received);
             rpc.CallRPC(7, "Clear", null);
             Assert.Null(pinger.received);
-            rpc.CallRPC(8, "ping", new object[] { "x" });
+            rpc.CallRPC(9, "ping", new object[] { "x" });
             rpc.CallRPC(7, "Ping", new object[] { "x" });
-            Assert.Contains("Object with ID 8 not found!", game.Log.ToString());
+            Assert.Contains("Object with ID 9 not found!", game.Log.ToString());
             Assert.Contains("RPC Method Ping not found!", game.Log.ToString());
             rpc.UnregisterObject(pinger);
             rpc.CallRPC(7, "ping", new object[] { "again" });
@@ -348,6 +375,8 @@ namespace Dacha.Tests
             trader.Init(new WorldObjectData { id = trader.GetId(), FSM = new FSMData { currentState = "idle", entryState = "trade", states = states } });
             Assert.Equal(new[] { "exit Trade", "enter Idle" }, Step.Log);
             Assert.Equal("idle", trader.CurrentStateKey);
+            trader.Init(new WorldObjectData { id = trader.GetId(), FSM = new FSMData { currentState = "", entryState = "trade", states = states } });
+            Assert.Equal("trade", trader.CurrentStateKey);
         }
     }
 }

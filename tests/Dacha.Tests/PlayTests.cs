@@ -4,6 +4,7 @@ using alrilix.core;
 using alrilix.economy;
 using alrilix.game;
 using alrilix.graphics;
+using alrilix.ui;
 using KinematicCharacterController.Examples;
 using UnityEngine;
 using Xunit;
@@ -30,6 +31,15 @@ namespace Dacha.Tests
 
             game.Run("key Digit1", "key Digit5");
             Assert.Equal("30be5298ad985a74cb03c0cb96d2a6b2", Player.Inventory.CurrentItem.Key);
+
+            var cells = Helpers.GetPrivateField<System.Collections.Generic.Dictionary<int, UIViewQuickCell>>(Object.FindFirstObjectByType<UIViewQuickPanel>(), "cells");
+            cells[1].Init(1, null);
+            Assert.Contains("[1 hand] [2 -] [ -]", game.Run());
+
+            var inventory = Player.Inventory;
+            Object.Destroy(Player.gameObject);
+            game.Run("wait 0.02", "key Digit2");
+            Assert.Equal(-1, inventory.CurrentItemIndex);
         }
 
         [Fact]
@@ -52,6 +62,8 @@ namespace Dacha.Tests
 
             game.Run("aim trader");
             Assert.IsType<NPCContext>(Helpers.GetPrivateField<UseContext>(freeFly, "currentContext"));
+            game.Run("point 640 715");
+            Assert.Null(Helpers.GetPrivateField<UseContext>(freeFly, "currentContext"));
         }
 
         [Fact]

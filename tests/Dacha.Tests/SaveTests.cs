@@ -17,7 +17,7 @@ namespace Dacha.Tests
             using (var game = new Game())
             {
                 data = game.DataPath;
-                game.Run("click single", "wait 1", "key Digit2", "aim spawn-point", "hold left", "wait 0.6", "release left",
+                game.Run("click single", "wait 1", "aim spawn-point", "hold left", "wait 0.6", "release left",
                     "key Digit1", "aim loot-shovel", "hold left", "wait 0.6", "release left", "wait 0.1");
                 game.Quit();
             }

@@ -24,8 +24,9 @@ namespace Dacha.Tests
             var player = Object.FindFirstObjectByType<ExamplePlayer>();
             Assert.True(player.isLocalPlayer);
             Assert.Equal(GameObject.FindGameObjectWithTag("spawn-point").transform.position, player.transform.position);
-            Assert.Contains("hotbar: [1 hand] [2 seed-carrot] [ -] [ -] [ -] [ -] [ -] [ -] [ -]", look);
+            Assert.Contains("hotbar: [1 hand] [2 seed-carrot*] [ -] [ -] [ -] [ -] [ -] [ -] [ -]", look);
             Assert.Contains("cooldown: 0x0", look);
+            Assert.Equal("seed-carrot", player.Inventory.CurrentItem.Key);
             Assert.IsType<LoopbackTransport>(Transport.active);
         }
 
@@ -40,6 +41,14 @@ namespace Dacha.Tests
             Assert.True(NetworkServer.active);
             Assert.Contains("World is init", game.Log.ToString());
             Assert.True(Object.FindFirstObjectByType<ExamplePlayer>().isLocalPlayer);
+
+            sceneTransport.ClientSend(new System.ArraySegment<byte>(new byte[] { 1, 2, 3 }), 0);
+            game.Run("wait 0.02");
+            Assert.Contains("3 bytes from connection 1 ", game.Log.ToString());
+            var second = new NetworkConnectionToClient(1, "loopback");
+            IWorldManager.instance.SpawnPlayer(second);
+            Assert.Equal(2, Object.FindObjectsByType<ExamplePlayer>(FindObjectsSortMode.None).Length);
+            Assert.NotSame(NetworkServer.localConnection.identity, second.identity);
         }
 
         [Fact]

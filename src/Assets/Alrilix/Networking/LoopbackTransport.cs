@@ -83,7 +83,7 @@ namespace alrilix.networking {
         {
             var pkt = clientToServer.Dequeue();
             OnServerDataReceived?.Invoke(
-                0,                     // одна включённая пара (клиент → сервер-0)
+                1,                     // одна включённая пара (клиент → сервер-1)
                 new ArraySegment<byte>(pkt.data),
                 pkt.channel
             );

@@ -9,7 +9,7 @@ namespace alrilix.networking {
     public class RPCManager:MonoBehaviour {
         public static RPCManager instance;
         private Dictionary<int,WorldObject> registeredObjects=new Dictionary<int,WorldObject>();
-        private Dictionary<string,MethodInfo> rpcMethods=new Dictionary<string,MethodInfo>();
+        private Dictionary<(Type,string),MethodInfo> rpcMethods=new Dictionary<(Type,string),MethodInfo>();
         public void Init () {
             instance=this;
         }
@@ -27,14 +27,14 @@ namespace alrilix.networking {
                 var attribute=method.GetCustomAttribute<RPCMethodAttribute>();
                 if(attribute!=null){
                     string key=attribute.MethodName??method.Name;
-                    rpcMethods[key]=method;
+                    rpcMethods[(type,key)]=method;
                     Debug.Log("RPC Method Registered: "+key);
                 }
             }
         }
         public void CallRPC (int objectId, string methodName, object[] parameters) {
             if (registeredObjects.TryGetValue(objectId, out WorldObject obj)) {
-                if(rpcMethods.TryGetValue(methodName,out MethodInfo method)){
+                if(rpcMethods.TryGetValue((obj.GetType(),methodName),out MethodInfo method)){
                     method.Invoke(obj,parameters);
                 }else {
                     UnityEngine.Debug.LogError($"RPC Method {methodName} not found!");

@@ -102,7 +102,9 @@ namespace alrilix.ui
 
             if (worldTarget != null)
             {
-                var follower = instance.GetComponent<UIFollowWorld>() ?? instance.AddComponent<UIFollowWorld>();
+                var follower = instance.GetComponent<UIFollowWorld>();
+                if (follower == null)
+                    follower = instance.AddComponent<UIFollowWorld>();
                 follower.Init(worldTarget, extremePoint);
             }
 
@@ -195,7 +197,7 @@ namespace alrilix.ui
             {
                 return null;
             }
-            go.transform.parent = uiCanvasPlaces[place].transform;
+            go.transform.SetParent(uiCanvasPlaces[place].transform, false);
 
             var button = go.GetComponent<Button>();
             if (button && onClick != null)

@@ -41,8 +41,15 @@ namespace alrilix.ui
             }
 
             numLabel.text = (num + 1).ToString();
+            if (this.inventoryItem != null)
+            {
+                this.inventoryItem.OnCountChanged -= CountChangedHandler;
+            }
             if (inventoryItem == null)
             {
+                this.inventoryItem = null;
+                icon.sprite = null;
+                icon.enabled = false;
                 return;
             }
 

@@ -50,6 +50,7 @@ namespace alrilix.ui
 
             inventory.OnCurrentItemChanged += CurrentItemChangedHandler;
             inventory.OnInventoryChanged += InventoryChangedHandler;
+            CurrentItemChangedHandler(inventory.CurrentItemIndex, -1);
         }
 
         private void InventoryChangedHandler()

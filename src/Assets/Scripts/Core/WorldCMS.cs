@@ -67,7 +67,7 @@ namespace alrilix.core
 
         void BuildItems()
         {
-            Items = items.ToDictionary(i => i.Key);
+            Items = items.Where(i => i != null && !string.IsNullOrEmpty(i.Key)).GroupBy(i => i.Key).ToDictionary(g => g.Key, g => g.Last());
         }
         void BuildBlueprints()
         {

@@ -23,10 +23,10 @@ namespace alrilix.economy
     public class Inventory : NetworkBehaviour
     {
 
-        [SerializeField, SyncVar]
+        [SerializeField]
         public readonly SyncList<ItemSlot> slots = new SyncList<ItemSlot>();
 
-        private int currentItemIndex = 1;
+        private int currentItemIndex = -1;
         private ExamplePlayer player;
         private Item currentItem;
         private InputSystem input;

@@ -48,7 +48,7 @@ namespace alrilix.core
         }
 
 
-        [Command(requiresAuthority = false)]
+        [Server]
         public void Terminate()
         {
             if (isServer)

@@ -203,9 +203,10 @@ namespace alrilix.core
         }
 
         [Command(requiresAuthority = false)]
-        private void CmdRequestRemove(int id)
+        private void CmdRequestRemove(int id, NetworkConnectionToClient sender = null)
         {
-            Remove(id);
+            if (WorldObjectsMap.TryGetValue(id, out var wo) && wo.netIdentity.connectionToClient == sender)
+                Remove(id);
         }
 
         [Server]
@@ -214,7 +215,7 @@ namespace alrilix.core
             Vector3 position = GameObject.FindGameObjectWithTag("spawn-point").transform.position;
 
             WorldObject saved = FindWithKey<WorldObject>("a39ec9fe6637dc046b8a87e795dffbd4");
-            GameObject player = saved != null ? saved.gameObject : Create(generator.GetUniqueId(), new WorldObjectData { Key = "a39ec9fe6637dc046b8a87e795dffbd4", position = position });
+            GameObject player = saved != null && saved.netIdentity.connectionToClient == null ? saved.gameObject : Create(generator.GetUniqueId(), new WorldObjectData { Key = "a39ec9fe6637dc046b8a87e795dffbd4", position = position });
             NetworkServer.AddPlayerForConnection(conn, player);
             
         }

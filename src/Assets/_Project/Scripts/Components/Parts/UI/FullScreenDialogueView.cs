@@ -118,6 +118,7 @@ namespace alrilix.ui
             nameField.text = string.Empty;
 
             var completionSource = new YarnTaskCompletionSource<DialogueOption>();
+            cancellationToken.Register(() => completionSource.TrySetResult(null));
             var optionButtons = new List<DialogueOptionButton>();
 
             foreach (var option in dialogueOptions)

@@ -96,6 +96,9 @@ namespace alrilix.input
             if (!m_UseIsolatedInputActions) return;
 
             m_PointerDownAction.performed -= OnPointerChanged;
+            m_PointerMoveAction.performed -= OnPointerMoveIso;
+            m_PointerDownAction.Disable();
+            m_PointerMoveAction.Disable();
         }
 
         #region Pointer events
@@ -137,8 +140,8 @@ namespace alrilix.input
 
             var pos = ctx.control switch
             {
-                TouchControl t => t.position.ReadValue(),
-                Pointer p => p.position.ReadValue(),
+                { parent: TouchControl t } => t.position.ReadValue(),
+                { device: Pointer p } => p.position.ReadValue(),
                 _ => Vector2.zero
             };
 
