@@ -57,15 +57,22 @@ namespace Dacha.Tests
 
             world.RemoveBlock(new Vector3(32.5f, 5.25f, 32.5f));
             Assert.Equal(0, Block(spawnChunk, 0, 10, 0));
+            Assert.Contains("\"0_10_0\":0", File.ReadAllText(Path.Combine(game.DataPath, "world.json")));
             world.AddBlock(new Vector3(33.5f, 5.25f, 32.5f));
             Assert.Equal(1, Block(spawnChunk, 1, 10, 0));
+            Assert.Contains("\"1_10_0\":1", File.ReadAllText(Path.Combine(game.DataPath, "world.json")));
+            world.EditBlock(new Vector3(32.5f, 12.75f, 32.5f), 2);
+            world.RemoveBlock(new Vector3(32.5f, 13.25f, 32.5f));
+            Assert.Equal((1, 1), (Block(spawnChunk, 0, 0, 0), Block(spawnChunk, 0, 1, 0)));
 
             var saved = ((WorldSaver)IWorldManager.instance).wd.worldObjects[world.GetId()];
+            GameObject.FindGameObjectWithTag("spawn-point").tag = "Untagged";
             IWorldManager.instance.Create(new WorldObjectData { Key = "voxel-world", VoxelModifications = saved.VoxelModifications });
             var again = Object.FindObjectsByType<VoxelWorld>(FindObjectsSortMode.None).Single(w => w != world);
             var againChunk = again.GetComponentsInChildren<VoxelChunk>().Single(c => c.chunkCoord == new Vector3Int(2, 0, 2));
             Assert.Equal(1, Block(againChunk, 1, 10, 0));
             Assert.Equal(0, Block(againChunk, 0, 10, 0));
+            Assert.Equal(1, Block(again.GetComponentsInChildren<VoxelChunk>().Single(c => c.chunkCoord == Vector3Int.zero), 0, 0, 0));
         }
 
         [Fact]

@@ -159,6 +159,7 @@ namespace alrilix{
                 mesh.SetTriangles (tri.ToArray (), i);
             }
             mesh.RecalculateBounds ();
+            Destroy (mf.sharedMesh);
             mf.mesh = mesh;
             mc.sharedMesh = mesh;
             mr.materials = materials.ToArray ();

@@ -57,6 +57,8 @@ namespace alrilix {
                                 } else {
                                     value = PerlinGetter(chunk.chunkCoord, wx, wy, wz, mod);
                                 }
+                            } else {
+                                value = PerlinGetter(chunk.chunkCoord, wx, wy, wz, mod);
                             }
                             
                             if (modifications != null && mod != null && mod.modifications.TryGetValue (new Vector3Int(wx,wy,wz), out byte mValue)) {
@@ -89,7 +91,7 @@ namespace alrilix {
             global =
                 Vector3Int.FloorToInt (new Vector3 (worldPos.x / VoxelData.BlockSize.x, worldPos.y / VoxelData.BlockSize.y, worldPos.z / VoxelData.BlockSize.z));
             Vector3Int chunkPos =
-                new Vector3Int (Mathf.FloorToInt (global.x * VoxelData.BlockSize.x / VoxelData.ChunkSize.x), Mathf.FloorToInt (global.y * VoxelData.BlockSize.y / VoxelData.ChunkSize.y), Mathf.FloorToInt (global.z * VoxelData.BlockSize.z / VoxelData.ChunkSize.x));
+                new Vector3Int (Mathf.FloorToInt ((float)global.x / VoxelData.ChunkSize.x), Mathf.FloorToInt ((float)global.y / VoxelData.ChunkSize.y), Mathf.FloorToInt ((float)global.z / VoxelData.ChunkSize.x));
             local =
                 new Vector3Int (Mathf.Abs (global.x % VoxelData.ChunkSize.x), Mathf.Abs (global.y % VoxelData.ChunkSize.y), Mathf.Abs (global.z % VoxelData.ChunkSize.x));
 
@@ -107,7 +109,7 @@ namespace alrilix {
             global =
                 Vector3Int.FloorToInt (new Vector3 (worldPos.x / VoxelData.BlockSize.x, worldPos.y / VoxelData.BlockSize.y, worldPos.z / VoxelData.BlockSize.z));
             Vector3Int chunkPos =
-                new Vector3Int (Mathf.FloorToInt (global.x * VoxelData.BlockSize.x / VoxelData.ChunkSize.x), Mathf.FloorToInt (global.y * VoxelData.BlockSize.y / VoxelData.ChunkSize.y), Mathf.FloorToInt (global.z * VoxelData.BlockSize.z / VoxelData.ChunkSize.x));
+                new Vector3Int (Mathf.FloorToInt ((float)global.x / VoxelData.ChunkSize.x), Mathf.FloorToInt ((float)global.y / VoxelData.ChunkSize.y), Mathf.FloorToInt ((float)global.z / VoxelData.ChunkSize.x));
             local =
                 new Vector3Int (Mathf.Abs (global.x % VoxelData.ChunkSize.x), Mathf.Abs (global.y % VoxelData.ChunkSize.y), Mathf.Abs (global.z % VoxelData.ChunkSize.x));
 
@@ -117,6 +119,7 @@ namespace alrilix {
                     modifications.chunkDeltas[chunkPos] = new VoxelChunkModifications();
                 }
                 modifications.chunkDeltas[chunkPos].modifications=chunk.Modifications;
+                CallStateChanged(new WorldObjectData(){important=true,VoxelModifications=modifications});
             }
         }
         public void AddBlock (Vector3 worldPos) {
@@ -129,6 +132,11 @@ namespace alrilix {
 
             if (chunks.TryGetValue (chunkPos, out VoxelChunk chunk)) {
                 chunk.SetBlock (localPos.x, localPos.y, localPos.z, 1);
+                if(!modifications.chunkDeltas.ContainsKey(chunkPos)){
+                    modifications.chunkDeltas[chunkPos] = new VoxelChunkModifications();
+                }
+                modifications.chunkDeltas[chunkPos].modifications=chunk.Modifications;
+                CallStateChanged(new WorldObjectData(){important=true,VoxelModifications=modifications});
 
                 for (int x = -1; x <= 1; x++) {
                     for (int y = -1; y <= 1; y++) {
