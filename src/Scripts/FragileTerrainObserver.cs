@@ -24,7 +24,7 @@ namespace alrilix.game
             Vector3 local = (float3)(transform.position - terrainPos) / (float3)terrainWorld.TData.size;
 
             // Sample the terrain height
-            float y = tData.GetInterpolatedHeight(local.x, local.z);
+            float y = tData.GetInterpolatedHeight(local.x, local.z) + terrainPos.y;
             if (math.abs(initialY - y) > 0.1f)
             {
                 WorldObject worldObject = GetComponent<WorldObject>();

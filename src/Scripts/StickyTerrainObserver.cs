@@ -23,7 +23,7 @@ namespace alrilix.game
             Vector3 local = (float3)(transform.position - terrainPos) / (float3)terrainWorld.TData.size;
 
             // Sample the terrain height
-            float y = tData.GetInterpolatedHeight(local.x, local.z);
+            float y = tData.GetInterpolatedHeight(local.x, local.z) + terrainPos.y;
             transform.position = new Vector3(transform.position.x, y, transform.position.z);
         }
     }

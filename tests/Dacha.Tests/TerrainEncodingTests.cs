@@ -56,6 +56,16 @@ namespace Dacha.Tests
             Assert.True(chunks.TryGetChunk(new Vector2Int(2, 3), out float[,] back));
             Assert.Equal(heights, back);
             Assert.False(chunks.TryGetChunk(new Vector2Int(3, 2), out _));
+
+            var terrain = new GameObject("terrain").AddComponent<Terrain>();
+            terrain.terrainData = new TerrainData { heightmapResolution = 129 };
+            var png = new TerrainHeightmapPNG(terrain, 16, 16);
+            png.SaveHeightmapPatch(16, 24, heights);
+            png.ApplyChunksToTerrain();
+            Assert.Equal(heights, terrain.terrainData.GetHeights(16, 24, 13, 8));
+            var net = new NetHeightmapPNG(terrain, 16, 16);
+            net.SaveHeightmapPatch(16, 24, heights);
+            Assert.Equal("2,3", Assert.Single(net.chunkData.Chunks).Key);
         }
     }
 }

@@ -82,8 +82,20 @@ namespace Dacha.Tests
             game.Run("wait 0.1");
             Assert.Equal(heights, World.TData.GetHeights(48, 16, 16, 8));
 
+            var ground = new float[8, 8];
+            for (int z = 0; z < 8; z++) for (int x = 0; x < 8; x++) ground[z, x] = x > z ? 0.5f : 0.4f;
+            World.TData.SetHeights(48, 16, ground);
+            World.TData.SetDetailLayer(48, 16, 0, new int[8, 8]);
             game.Run("wait 10");
             Assert.True(World.TData.GetDetailLayer(48, 16, 16, 8, 0).Cast<int>().Sum() > 0);
+            var grown = World.TData.GetDetailLayer(48, 16, 8, 8, 0);
+            Assert.Equal((0, true), (Enumerable.Range(0, 64).Where(i => i % 8 <= i / 8).Sum(i => grown[i / 8, i % 8]), grown.Cast<int>().Sum() > 0));
+
+            var grass = new int[129, 129];
+            for (int z = 0; z < 129; z++) for (int x = 0; x < 129; x++) grass[z, x] = (x + 2 * z) % 16;
+            World.TData.SetDetailLayer(0, 0, 0, grass);
+            World.Init(new WorldObjectData());
+            Assert.Equal(grass.Cast<int>(), Helpers.GetPrivateField<Texture2D>(World, "grassDetailGrowing").GetPixels32().Select(p => (int)p.r));
         }
 
         [Fact]
@@ -105,6 +117,13 @@ namespace Dacha.Tests
 
             Assert.True(poop == null);
             Assert.DoesNotContain("loot-poop", File.ReadAllText(Path.Combine(game.DataPath, "world.json")));
+
+            World.transform.position = Vector3.up;
+            IWorldManager.instance.Create(new WorldObjectData { Key = "loot-poop", position = new Vector3(40, 6, 40) });
+            World.ModifyCmd(null, Vector3.zero, new Vector3(50, 5, 50), "shovel");
+            game.Run("wait 0.1");
+            Assert.Equal(5.5f, plant.transform.position.y, 3);
+            Assert.Contains(Object.FindObjectsByType<Loot>(FindObjectsSortMode.None), l => l.GetKey() == "loot-poop");
         }
 
         [Fact]
@@ -155,6 +174,11 @@ namespace Dacha.Tests
 
             World.ModifyTerrain(4, new Vector3(64, 5, 64), (dist, radius, height) => height - 0.1f);
             Assert.Equal(0.4f, World.TData.GetHeights(128, 128, 1, 1)[0, 0], 4);
+            World.ModifyTerrain(4, new Vector3(64, 5, 32.25f), (dist, radius, height) => height - 0.1f);
+            World.ModifyTerrainDetails(4, new Vector3(64, 5, 32.25f), (dist, radius, detail) => 7);
+            Assert.Equal(0.4f, World.TData.GetHeights(128, 64, 1, 1)[0, 0], 4);
+            Assert.Equal(7, World.TData.GetDetailLayer(128, 64, 1, 1, 0)[0, 0]);
+            Assert.True(World.CalcCost(4, new Vector3(64, 5, 32.25f), (dist, radius, height) => 1) > 0);
 
             Assert.Equal(new[] { new Vector2Int(0, 0), new Vector2Int(1, 0) }, World.GetChunksCoord(6, 0, 2));
             Assert.Equal(new[] { new Vector2Int(15, 15) }, World.GetChunksCoord(126, 126, 2));

@@ -98,20 +98,20 @@ namespace alrilix.core
             int[,] density = tData.GetDetailLayer(0, 0, hmWidth, hmHeight, 0);
             Color32[] pixels = new Color32[hmWidth * hmHeight];
 
-            for (int i = 1; i < density.GetLength(0); i++)
+            for (int i = 0; i < density.GetLength(0); i++)
             {
-                for (int j = 1; j < density.GetLength(1); j++)
+                for (int j = 0; j < density.GetLength(1); j++)
                 {
                     if (i == 0)
-                        pixels[j] = new Color32((byte)density[i, j - 1], 0, 0, 1);
+                        pixels[j] = new Color32((byte)density[i, j], 0, 0, 1);
                     else
-                        pixels[j + i * hmWidth - 1] = new Color32((byte)density[i, j - 1], 0, 0, 1);
+                        pixels[j + i * hmWidth] = new Color32((byte)density[i, j], 0, 0, 1);
                 }
                 pixels[i] = new Color32((byte)density[0, i], 0, 0, 1);
-                pixels[i + hmWidth - 1] = new Color32((byte)density[1, i], 0, 0, 1);
-                pixels[i + hmWidth * 2 - 1] = new Color32((byte)density[2, i], 0, 0, 1);
-                pixels[i + hmWidth * 3 - 1] = new Color32((byte)density[3, i], 0, 0, 1);
-                pixels[i + hmWidth * 4 - 1] = new Color32((byte)density[4, i], 0, 0, 1);
+                pixels[i + hmWidth] = new Color32((byte)density[1, i], 0, 0, 1);
+                pixels[i + hmWidth * 2] = new Color32((byte)density[2, i], 0, 0, 1);
+                pixels[i + hmWidth * 3] = new Color32((byte)density[3, i], 0, 0, 1);
+                pixels[i + hmWidth * 4] = new Color32((byte)density[4, i], 0, 0, 1);
             }
             grassDetailGrowing.SetPixels32(pixels);
             grassDetailGrowing.Apply();
@@ -176,7 +176,7 @@ namespace alrilix.core
                     float distance = Vector2.Distance(new Vector2(x, z), new Vector2(centerX + 0.5f, centerZ + 0.5f));
                     if (distance <= radius)
                     {
-                        patchHeights[x, z] = heightGetter.Invoke(distance, radius, patchHeights[x, z]);
+                        patchHeights[z, x] = heightGetter.Invoke(distance, radius, patchHeights[z, x]);
                     }
                 }
             }
@@ -217,7 +217,7 @@ namespace alrilix.core
                     float distance = Vector2.Distance(new Vector2(x, z), new Vector2(centerX + 0.5f, centerZ + 0.5f));
                     if (distance <= radiusBrush)
                     {
-                        patchHeights[x, z] = heightGetter.Invoke(distance, radiusBrush, patchHeights[x, z]);
+                        patchHeights[z, x] = heightGetter.Invoke(distance, radiusBrush, patchHeights[z, x]);
                     }
                 }
             }
@@ -231,8 +231,8 @@ namespace alrilix.core
             float normalX = objectWorldPos.x / tData.size.x;
             float normalZ = objectWorldPos.z / tData.size.z;
 
-            int hmWorldX = Mathf.RoundToInt(normalX * (hmWidth - 1));
-            int hmWorldZ = Mathf.RoundToInt(normalZ * (hmHeight - 1));
+            float hmWorldX = normalX * (hmWidth - 1);
+            float hmWorldZ = normalZ * (hmHeight - 1);
 
             float radius = brushSize / 2;
             float xStart = Mathf.Clamp((float)hmWorldX - radius, 0, hmWidth - 1);
@@ -248,17 +248,17 @@ namespace alrilix.core
             float radiusBrush = brushSize / 2;
             float cost = 0;
 
-            float heightmapScale = terrain.terrainData.size.x / terrain.terrainData.alphamapResolution;
+            float heightmapScale = terrain.terrainData.size.x / (terrain.terrainData.heightmapResolution - 1);
             for (int x = 0; x < patchWidth; x++)
             {
                 for (int z = 0; z < patchHeight; z++)
                 {
-                    float distance = Vector2.Distance(new Vector2(x, z), new Vector2(centerX, centerZ));
+                    float distance = Vector2.Distance(new Vector2(x, z), new Vector2(centerX + 0.5f, centerZ + 0.5f));
                     if (distance <= radius)
                     {
-                        cost += heightGetter.Invoke(distance, radiusBrush, patchHeights[x, z]);
-                        Vector3 start = worldPos + new Vector3(x * heightmapScale, patchHeights[x, z], z * heightmapScale);
-                        Vector3 end = worldPos + new Vector3(x * heightmapScale, patchHeights[x, z] + heightGetter.Invoke(distance, radiusBrush, patchHeights[x, z]) * terrain.terrainData.size.y, z * heightmapScale);
+                        cost += heightGetter.Invoke(distance, radiusBrush, patchHeights[z, x]);
+                        Vector3 start = worldPos + new Vector3(x * heightmapScale, patchHeights[z, x], z * heightmapScale);
+                        Vector3 end = worldPos + new Vector3(x * heightmapScale, patchHeights[z, x] + heightGetter.Invoke(distance, radiusBrush, patchHeights[z, x]) * terrain.terrainData.size.y, z * heightmapScale);
                         Debug.DrawLine(start, end, Color.black);
                     }
                 }

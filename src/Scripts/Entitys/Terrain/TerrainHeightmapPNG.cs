@@ -105,7 +105,7 @@ namespace alrilix.networking
 
         public void SaveHeightmapPatch(int xStart, int zStart, float[,] patch)
         {
-            string key = $"{xStart},{zStart}";
+            string key = $"{xStart / GetChunkSize().x},{zStart / GetChunkSize().y}";
             chunkData.Chunks[key] = Encode(patch);
         }
 

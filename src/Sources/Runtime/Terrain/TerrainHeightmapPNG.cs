@@ -86,7 +86,7 @@ namespace alrilix.core
         // Сохранить патч в словарь чанков по ключу
         public (string key, string encodedPng) SaveHeightmapPatch(int xStart, int zStart, float[,] patchHeights)
         {
-            Vector2Int coord = new(xStart, zStart);
+            Vector2Int coord = GetChunkCoord(xStart, zStart);
             return chunkData.AddChunk(coord, patchHeights);
         }
 
@@ -256,7 +256,7 @@ namespace alrilix.core
                 byte[] png = Convert.FromBase64String(base64);
                 Texture2D tex = new(2, 2, TextureFormat.RGBA32, false);
                 result = null;
-                if (!tex.LoadImage(png)) return false;
+                if (!tex.LoadImage(png)) { UnityEngine.Object.Destroy(tex); return false; }
 
                 int width = tex.width;
                 int height = tex.height;

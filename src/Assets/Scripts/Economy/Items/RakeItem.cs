@@ -38,7 +38,7 @@ namespace alrilix.economy
             }
             else
             {
-                terrain.ModifyTerrain(brushSize, rakeContext.targetPoint,
+                terrain.ModifyTerrain(rakeContext.brushSize * brushSize, rakeContext.targetPoint,
                     (dist, radius, height) =>
                     {
                         float sourceHeight = rakeContext.sourcePoint.y;

@@ -43,15 +43,15 @@ namespace alrilix.core
 
         async UniTask Growing()
         {
-            while (enabled)
+            while (this != null)
             {
                 var r = new Vector2Int(UnityEngine.Random.Range(0, size.x), UnityEngine.Random.Range(0, size.y));
                 int x = r.x;
                 int y = r.y;
-                if (terrain.terrainData.GetHeight(x + coord.x * size.x, y + coord.y * size.y) > 4.7f)
+                if (enabled && terrain.terrainData.GetHeight(x + coord.x * size.x, y + coord.y * size.y) > 4.7f)
                 {
                     var data = terrain.terrainData.GetDetailLayer(coord.x * size.x, coord.y * size.y, size.x, size.y, 0);
-                    data[x, y]++;
+                    data[y, x] = Mathf.Min(data[y, x] + 1, maxVal);
                     ApplyDetailsPatch(coord * size, data);
                 }
 
@@ -182,7 +182,10 @@ namespace alrilix.core
             Texture2D texture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
             result = null;
             if (!texture.LoadImage(pngBytes))
+            {
+                UnityEngine.Object.Destroy(texture);
                 return false;
+            }
             int width = texture.width;
             int height = texture.height;
 
