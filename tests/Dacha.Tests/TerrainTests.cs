@@ -42,8 +42,8 @@ namespace Dacha.Tests
 
             Assert.Contains("ground at (32.0, 32.0), 1 m apart: 5.00 4.50 4.50 / 5.00 5.00 4.50 / 5.00 5.00 5.00", look);
             Assert.Equal(5f, Height(30f, 30f));
-            Assert.Equal(7, World.TData.GetDetailLayer(65, 65, 1, 1, 0)[0, 0]);
-            Assert.Equal(12, World.TData.GetDetailLayer(62, 62, 1, 1, 0)[0, 0]);
+            Assert.InRange(World.TData.GetDetailLayer(65, 65, 1, 1, 0)[0, 0], 7, 8); // a growth tick may add one
+            Assert.InRange(World.TData.GetDetailLayer(62, 62, 1, 1, 0)[0, 0], 12, 13);
             Assert.True(Object.FindFirstObjectByType<ExamplePlayer>().FreeFly.resource > 0);
             var target = Helpers.GetPrivateField<TerrainContext>(Object.FindFirstObjectByType<ExamplePlayer>().FreeFly, "terrainContext").targetPoint;
             Assert.Equal(target, Object.FindFirstObjectByType<ParticlesView>().transform.position);
