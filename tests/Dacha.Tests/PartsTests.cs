@@ -301,14 +301,14 @@ namespace Dacha.Tests
             var heights = new float[,] { { 0.1f, 0.2f, 0.3f }, { 1f, -2f, 3.5f } };
             var writer = new NetworkWriter();
             writer.WriteFloat2DArray(heights);
-            ItemSlotDataSerializers.WriteWorldObjectData(writer, new ItemSlot { item = WorldCMS.Instance.GetItem("carrot"), amount = 4 });
+            ItemSlotDataSerializers.WriteItemSlot(writer, new ItemSlot { item = WorldCMS.Instance.GetItem("carrot"), amount = 4 });
             var data = new WorldObjectData { Key = "plant-carrot", iteration = 2, position = new Vector3(1, 2, 3),
                 FSM = new FSMData { currentState = "trade", states = new Dictionary<string, BaseState> { ["trade"] = new Step { name = "Trade" } } } };
             WorldObjectDataSerializers.WriteWorldObjectData(writer, data);
 
             var reader = new NetworkReader(writer.ToArray());
             Assert.Equal(heights, reader.ReadFloat2DArray());
-            var slot = ItemSlotDataSerializers.ReadWorldObjectData(reader);
+            var slot = ItemSlotDataSerializers.ReadItemSlot(reader);
             Assert.Same(WorldCMS.Instance.GetItem("carrot"), slot.item);
             Assert.Equal(4, slot.amount);
             var back = WorldObjectDataSerializers.ReadWorldObjectData(reader);

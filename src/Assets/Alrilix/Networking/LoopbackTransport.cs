@@ -136,11 +136,11 @@ public static class Float2DArrayDataSerializers {
 }
 [UnityEngine.Scripting.Preserve]
 public static class ItemSlotDataSerializers {
-    public static void WriteWorldObjectData(this Mirror.NetworkWriter w, ItemSlot v){
+    public static void WriteItemSlot(this Mirror.NetworkWriter w, ItemSlot v){
         w.WriteString(v.item.Key);
         w.WriteInt(v.amount);
     }
-    public static ItemSlot ReadWorldObjectData(this Mirror.NetworkReader r){
+    public static ItemSlot ReadItemSlot(this Mirror.NetworkReader r){
         string key=r.ReadString();
         int amount=r.ReadInt();
         var item=alrilix.core.WorldCMS.Instance.GetItem(key);

@@ -26,18 +26,18 @@ namespace alrilix.networking
             zStart = Mathf.Clamp(cz - half, 0, res - 1);
             int side = (int)Mathf.Clamp(brushSize, 1f, res - Mathf.Max(xStart, zStart));
 
-            float[,] local2 = tData.GetHeights(xStart, zStart, side, side);
+            float[,] patch = tData.GetHeights(xStart, zStart, side, side);
             float delta = opId == 0 ? 0.1f : -0.1f;
 
             for (int y = 0; y < side; ++y)
                 for (int x = 0; x < side; ++x)
                 {
-                    local2[y, x] = Mathf.Clamp01(local2[y, x] + delta / tData.size.y);
+                    patch[y, x] = Mathf.Clamp01(patch[y, x] + delta / tData.size.y);
                 }
 
 
-            tData.SetHeights(xStart, zStart, local2);
-            return local2;
+            tData.SetHeights(xStart, zStart, patch);
+            return patch;
         }
     }
 }
