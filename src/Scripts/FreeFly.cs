@@ -129,8 +129,6 @@ namespace alrilix.game
             ItemCost cost = item.GetCost(currentContext);
             float maxDuration = cost.time;
             float duration = 0;
-            float initialResource = this.resource;
-            float deltaResource = -cost.resources;
 
             await UniTask.WaitUntil(() =>
             {
@@ -176,8 +174,7 @@ namespace alrilix.game
             await UniTask.Delay(200, false, PlayerLoopTiming.Update);
             var showTask = UniTask.WaitUntil(() => lootContext.loot == null, PlayerLoopTiming.Update);
             var changedTask = UniTask.WaitUntil(() => lootContext.loot != currentLoot, PlayerLoopTiming.Update);
-            var contextChanged = UniTask.WaitUntil(() => currentContext != lootContext, PlayerLoopTiming.Update);
-            var cancelTask = contextChanged;
+            var cancelTask = UniTask.WaitUntil(() => currentContext != lootContext, PlayerLoopTiming.Update);
 
             if (cancelTask.Status != UniTaskStatus.Pending || showTask.Status != UniTaskStatus.Pending || changedTask.Status != UniTaskStatus.Pending || lootContext.loot == null)
             {

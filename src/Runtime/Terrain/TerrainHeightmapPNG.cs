@@ -174,9 +174,6 @@ namespace alrilix.core
 
             TerrainData tData = terrain.terrainData;
 
-            int patchRows = patch.GetLength(0);
-            int patchCols = patch.GetLength(1);
-
             int xStart = x * chunkSize.x;
             int zStart = y * chunkSize.y;
 

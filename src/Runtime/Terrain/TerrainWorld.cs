@@ -209,20 +209,19 @@ namespace alrilix.core
 
             int[,] patchHeights = tData.GetDetailLayer((int)xStart, (int)zStart, intPatchWidth, intPatchHeight, 0);
 
-            float radiusBrush = brushSize / 2;
             for (int x = 0; x < intPatchWidth; x++)
             {
                 for (int z = 0; z < intPatchHeight; z++)
                 {
                     float distance = Vector2.Distance(new Vector2(x, z), new Vector2(centerX + 0.5f, centerZ + 0.5f));
-                    if (distance <= radiusBrush)
+                    if (distance <= radius)
                     {
-                        patchHeights[z, x] = heightGetter.Invoke(distance, radiusBrush, patchHeights[z, x]);
+                        patchHeights[z, x] = heightGetter.Invoke(distance, radius, patchHeights[z, x]);
                     }
                 }
             }
 
-            ApplyDetailsPatch((int)xStart, (int)zStart, radiusBrush, patchHeights);
+            ApplyDetailsPatch((int)xStart, (int)zStart, radius, patchHeights);
         }
 
         public float CalcCost(float brushSize, Vector3 worldPos, Func<float, float, float, float> heightGetter)
@@ -235,17 +234,16 @@ namespace alrilix.core
             float hmWorldZ = normalZ * (hmHeight - 1);
 
             float radius = brushSize / 2;
-            float xStart = Mathf.Clamp((float)hmWorldX - radius, 0, hmWidth - 1);
-            float zStart = Mathf.Clamp((float)hmWorldZ - radius, 0, hmHeight - 1);
+            float xStart = Mathf.Clamp(hmWorldX - radius, 0, hmWidth - 1);
+            float zStart = Mathf.Clamp(hmWorldZ - radius, 0, hmHeight - 1);
 
             float patchWidth = Mathf.Clamp(brushSize, 0, hmWidth - xStart);
             float patchHeight = Mathf.Clamp(brushSize, 0, hmHeight - zStart);
 
-            float centerX = ((float)hmWorldX - xStart);
-            float centerZ = ((float)hmWorldZ - zStart);
+            float centerX = (hmWorldX - xStart);
+            float centerZ = (hmWorldZ - zStart);
 
             float[,] patchHeights = tData.GetHeights((int)xStart, (int)zStart, (int)math.ceil(patchWidth), (int)math.ceil(patchHeight));
-            float radiusBrush = brushSize / 2;
             float cost = 0;
 
             float heightmapScale = terrain.terrainData.size.x / (terrain.terrainData.heightmapResolution - 1);
@@ -256,9 +254,9 @@ namespace alrilix.core
                     float distance = Vector2.Distance(new Vector2(x, z), new Vector2(centerX + 0.5f, centerZ + 0.5f));
                     if (distance <= radius)
                     {
-                        cost += heightGetter.Invoke(distance, radiusBrush, patchHeights[z, x]);
+                        cost += heightGetter.Invoke(distance, radius, patchHeights[z, x]);
                         Vector3 start = worldPos + new Vector3(x * heightmapScale, patchHeights[z, x], z * heightmapScale);
-                        Vector3 end = worldPos + new Vector3(x * heightmapScale, patchHeights[z, x] + heightGetter.Invoke(distance, radiusBrush, patchHeights[z, x]) * terrain.terrainData.size.y, z * heightmapScale);
+                        Vector3 end = worldPos + new Vector3(x * heightmapScale, patchHeights[z, x] + heightGetter.Invoke(distance, radius, patchHeights[z, x]) * terrain.terrainData.size.y, z * heightmapScale);
                         Debug.DrawLine(start, end, Color.black);
                     }
                 }

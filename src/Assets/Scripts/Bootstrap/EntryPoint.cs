@@ -83,7 +83,6 @@ namespace alrilix.bootstrap
                 Debug.Log("Start loading world ");
                 Time.timeScale = 1;
                 Localization.ClearOnLocalizationCodeChanged();
-                int countScenes = SceneManager.sceneCount;
 
                 worldCMS.Init();
                 WorldData worldData = await worldDataProvider.ReadAsync();

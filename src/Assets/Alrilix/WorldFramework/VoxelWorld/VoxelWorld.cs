@@ -97,10 +97,10 @@ namespace alrilix {
 
             if (chunks.TryGetValue (chunkPos, out VoxelChunk chunk)) {
                 chunk.SetBlock (local.x, local.y, local.z, value);
-                if(!modifications.chunkDeltas.TryGetValue(new Vector3Int(chunkPos.x,chunkPos.y,chunkPos.z), out var m2)){
-                    modifications.chunkDeltas[new Vector3Int(chunkPos.x,chunkPos.y,chunkPos.z)] = new VoxelChunkModifications();
+                if(!modifications.chunkDeltas.TryGetValue(chunkPos, out _)){
+                    modifications.chunkDeltas[chunkPos] = new VoxelChunkModifications();
                 } 
-                modifications.chunkDeltas[new Vector3Int(chunkPos.x,chunkPos.y,chunkPos.z)].modifications = chunk.Modifications;
+                modifications.chunkDeltas[chunkPos].modifications = chunk.Modifications;
                 CallStateChanged(new WorldObjectData(){important=true,VoxelModifications=modifications}); 
             }
         }

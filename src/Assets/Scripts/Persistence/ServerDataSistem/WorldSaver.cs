@@ -224,7 +224,7 @@ namespace alrilix.core
         [Server]
         private GameObject Create(int id, WorldObjectData data)
         {
-            WorldObject wo = wocreator.provider.Create<WorldObject>(id, data); ;
+            WorldObject wo = wocreator.provider.Create<WorldObject>(id, data);
             WorldObjectsMap.Add(id, wo);
             wo.OnStateChanged += WorldObjectStateChangedHandler;
 

@@ -62,7 +62,6 @@ namespace alrilix.core
         [Server]
         public void ApplyPatch(Vector2Int worldStart, float[,] patch)
         {
-            var localstart = worldStart - coord * size;
             terrain.terrainData.SetHeights(worldStart.x, worldStart.y, patch);
             var data = terrain.terrainData.GetHeights(coord.x * size.x, coord.y * size.y, size.x, size.y);
             base64heights = Encode(data);
@@ -71,7 +70,6 @@ namespace alrilix.core
         [Server]
         public void ApplyDetailsPatch(Vector2Int worldStart, int[,] patch)
         {
-            var localstart = worldStart - coord * size;
             terrain.terrainData.SetDetailLayer(worldStart, 0, patch);
             var data = terrain.terrainData.GetDetailLayer(coord.x * size.x, coord.y * size.y, size.x, size.y, 0);
             base64details = Encode(data, 0);

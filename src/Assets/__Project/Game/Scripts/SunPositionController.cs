@@ -146,7 +146,6 @@ namespace alrilix.game
         protected virtual Quaternion CalculateSimpleSunRotation(float axisTilt, float sunRotationAngle)
         {
             Quaternion tiltApplied = Quaternion.Euler(axisTilt, 0f, 0f);
-            Vector3 rotatedRight = tiltApplied * Vector3.right;
             Quaternion sunRotation = Quaternion.Euler(0f, sunRotationAngle, 0f);
             return tiltApplied * sunRotation;
         }

@@ -31,10 +31,8 @@ namespace alrilix.game
             core.WorldCMS.Instance.GetItem(itemKey);
             bool has = inventory.slots.Any(a => a.item.Key == itemKey);
             if (!has) return false;
-            var e = inventory.slots.FirstOrDefault(a => a.item.Key == itemKey);
-            bool count2 = e.amount >= count;
-            if (!count2) return false;
-            return true;
+            var slot = inventory.slots.FirstOrDefault(a => a.item.Key == itemKey);
+            return slot.amount >= count;
         }
         [YarnCommand("add_item")]
         public static void AddItem(string heroKey, string itemKey, int count)

@@ -24,7 +24,7 @@ namespace alrilix.graphics
             material.SetVector("_TerrainSize", terrain.terrainData.size);
             material.SetTexture("_Heightmap", heightmap);
             this.offset = offset;
-            transform.position = (Vector3)(math.floor((float3)transform.position) +(float3)offset) ;
+            transform.position = math.floor(transform.position) + (float3)offset;
         }
 
         private void TerrainCallbacks_heightmapChanged(Terrain terrain, RectInt heightRegion, bool synched)
