@@ -91,7 +91,7 @@ namespace alrilix.economy
 
         private void HotbarSelectedHandler(UnityEngine.InputSystem.InputAction.CallbackContext ctx)
         {
-            int index = (int)((UnityEngine.InputSystem.Controls.KeyControl)ctx.control).keyCode - 41;
+            int index = (int)((UnityEngine.InputSystem.Controls.KeyControl)ctx.control).keyCode - (int)UnityEngine.InputSystem.Key.Digit1;
             CurrentItemIndex = index;
         }
 
