@@ -97,7 +97,7 @@ namespace alrilix {
 
             if (chunks.TryGetValue (chunkPos, out VoxelChunk chunk)) {
                 chunk.SetBlock (local.x, local.y, local.z, value);
-                if(!modifications.chunkDeltas.TryGetValue(chunkPos, out _)){
+                if(!modifications.chunkDeltas.ContainsKey(chunkPos)){
                     modifications.chunkDeltas[chunkPos] = new VoxelChunkModifications();
                 } 
                 modifications.chunkDeltas[chunkPos].modifications = chunk.Modifications;
